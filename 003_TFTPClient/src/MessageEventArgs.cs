@@ -1,0 +1,18 @@
+namespace TFTPClient
+{
+    using System;
+
+    public class MessageEventArgs : EventArgs
+    {
+        private string message;
+
+        public MessageEventArgs(string message)
+        {
+            this.message = message;
+        }
+        public string Message
+        {
+            get { return message; }
+        }
+    }
+}

@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+
+namespace Draberia.ProgramUpdater
+{
+    /// <summary>
+    /// Ordered numerically by major, minor and build when both sides parse as two- or three-part
+    /// numbers. Otherwise the raw text is compared without regard to case. Equality follows
+    /// CompareTo.
+    /// </summary>
+    class ComparableVersion : IComparable
+    {
+        string version;
+        string rawversion;
+        int major;
+        int minor;
+        int build;
+        bool isNumeric;
+
+        public override int GetHashCode()
+        {
+            char[] data = version.ToCharArray();
+            return data[0];
+        }
+
+        public static bool operator ==(ComparableVersion left, ComparableVersion right)
+        {
+            return left.Equals(right);
+        }
+
+        public static bool operator !=(ComparableVersion left, ComparableVersion right)
+        {
+            return !(left == right);
+        }
+
+        public static bool operator <(ComparableVersion left, ComparableVersion right)
+        {
+            return left.CompareTo(right) < 0;
+        }
+
+        public static bool operator >(ComparableVersion left, ComparableVersion right)
+        {
+            return left.CompareTo(right) > 0;
+        }
+
+
+        public int CompareTo(object obj)
+        {
+            ComparableVersion other = (ComparableVersion)obj;
+            if (isNumeric && other.isNumeric)
+            {
+                int retval = major.CompareTo(other.major);
+                if (retval == 0)
+                {
+                    retval = minor.CompareTo(other.minor);
+                }
+                if (retval == 0)
+                {
+                    retval = build.CompareTo(other.build);
+                }
+                return retval;
+            }
+            else if (other.version != null)
+            {
+                // A mixed numeric/text pair falls back to text, so the order there is by
+                // characters rather than by number.
+                return string.Compare(version, other.version, true);
+            }
+            else
+            {
+                // A version that holds a value sorts after one whose value was never set.
+                return 1;
+            }
+        }
+
+        public override bool Equals(object obj)
+        {
+            return CompareTo(obj) == 0;
+        }
+
+        public string RawValue
+        {
+            get { return rawversion; }
+        }
+
+        public string Value
+        {
+            get { return version; }
+            set
+            {
+                // RawValue keeps the input exactly as given. Value holds the normalized form, for
+                // example "01.002.3" becomes "1.2.3".
+                rawversion = value;
+                isNumeric = false;
+                string[] data = value.Split('.');
+                if (data.Length == 3)
+                {
+                    try
+                    {
+                        major = int.Parse(data[0]);
+                        minor = int.Parse(data[1]);
+                        build = int.Parse(data[2]);
+                        isNumeric = true;
+                        version = string.Format("{0}.{1}.{2}", major, minor, build);
+                    }
+                    catch (FormatException)
+                    {
+                        version = value;
+                    }
+                }
+                else if (data.Length == 2)
+                {
+                    try
+                    {
+                        major = int.Parse(data[0]);
+                        minor = int.Parse(data[1]);
+                        // Build defaults to 0, so "1.2" compares equal to "1.2.0" while still
+                        // displaying as "1.2".
+                        build = 0;
+                        isNumeric = true;
+                        version = string.Format("{0}.{1}", major, minor);
+                    }
+                    catch (FormatException)
+                    {
+                        version = value;
+                    }
+                }
+                else
+                {
+                    version = value;
+                }
+            }
+        }
+
+    }
+
+    class ApplicationVersionItem
+    {
+        private ComparableVersion version;
+
+        public ComparableVersion Version
+        {
+            get { return version; }
+            set { version = value; }
+        }
+
+        /// <summary>
+        /// Every item starts with an unset version whose Value is null until assigned.
+        /// </summary>
+        public ApplicationVersionItem()
+        {
+            Version = new ComparableVersion();
+        }
+    }
+
+    class DeviceItemDictionary : Dictionary<string, ApplicationVersionItem>
+    {
+        /// <summary>
+        /// On a duplicate name this returns the existing item instead of throwing.
+        /// </summary>
+        public ApplicationVersionItem AddOrFind(string name)
+        {
+            ApplicationVersionItem item;
+            if (!this.TryGetValue(name, out item))
+            {
+                item = new ApplicationVersionItem();
+                Add(name, item);
+            }
+            return item;
+        }
+
+
+    }
+
+    class HardwareItemDictionary : Dictionary<string, DeviceItemDictionary>
+    {
+        /// <summary>
+        /// Uses Dictionary.Add, so a duplicate name throws ArgumentException.
+        /// </summary>
+        public DeviceItemDictionary Add(string name)
+        {
+            DeviceItemDictionary item = new DeviceItemDictionary();
+            Add(name, item);
+            return item;
+        }
+    }
+
+    class HardwareListDictionary : Dictionary<string, HardwareItemDictionary>
+    {
+        public HardwareItemDictionary Add(string name)
+        {
+            HardwareItemDictionary item = new HardwareItemDictionary();
+            Add(name, item);
+            return item;
+        }
+
+    }
+
+}
