@@ -73,7 +73,7 @@ namespace TFTPClient
 
             // Octet mode sends the caller's bytes unchanged, with the client's default options
             // attached.
-            WrqPacket wrq = new WrqPacket(remoteFileName, RequestPacket.TransferMode.Octet, new string[] { DefaultOptionString() });
+            WrqPacket wrq = new WrqPacket(remoteFileName, RequestPacket.TransferMode.Binary, new string[] { DefaultOptionString() });
 
             // The timer starts before the send so a send that never completes still times out.
             StartTimer(new TimerCallback(ConnectionTimeout), connectTimeoutDelay);
