@@ -119,7 +119,7 @@ namespace Draberia.Collections
             if (mBrowseIndex + 1 != mCurrentIndex)
             {
                 mBrowseIndex++;
-                if (mBrowseIndex == Size)
+                if (mBrowseIndex >= Size)
                 {
                     mBrowseIndex = 0;
                 }
