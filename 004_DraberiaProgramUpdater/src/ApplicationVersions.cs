@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Draberia.ProgramUpdater
 {
@@ -194,6 +195,83 @@ namespace Draberia.ProgramUpdater
             return item;
         }
 
+    }
+
+    /// <summary>
+    /// The newest version of each application found under a release folder laid out as
+    /// root/&lt;hardware&gt;/&lt;type&gt;/&lt;application&gt;/&lt;version&gt;/. An application folder holding a
+    /// Redirect.txt takes its versions from the folder named there (see Form1.GetRedirectPath).
+    /// </summary>
+    public class DiscoverApplicationVersions
+    {
+        private HardwareListDictionary mHardwareList = new HardwareListDictionary();
+
+        public void Discover(string root)
+        {
+            foreach (DirectoryInfo hardwareDir in new DirectoryInfo(root).GetDirectories())
+            {
+                HardwareItemDictionary hardware = mHardwareList.Add(hardwareDir.Name);
+                foreach (DirectoryInfo typeDir in hardwareDir.GetDirectories())
+                {
+                    DeviceItemDictionary device = hardware.Add(typeDir.Name);
+                    foreach (DirectoryInfo applicationDir in typeDir.GetDirectories())
+                    {
+                        ApplicationVersionItem item = device.AddOrFind(applicationDir.Name);
+                        DirectoryInfo versionsDir = new DirectoryInfo(Form1.GetRedirectPath(applicationDir.FullName));
+                        foreach (DirectoryInfo versionDir in versionsDir.GetDirectories())
+                        {
+                            ComparableVersion version = new ComparableVersion();
+                            version.Value = versionDir.Name;
+                            // Any version sorts after the unset one an item starts with.
+                            if (version > item.Version)
+                            {
+                                item.Version = version;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The application names found for this hardware and type, in a new list each call; null
+        /// when the release folder has nothing for them.
+        /// </summary>
+        public List<string> GetApplications(string hardware, string type)
+        {
+            DeviceItemDictionary device = FindDevice(hardware, type);
+            if (device == null)
+            {
+                return null;
+            }
+            return new List<string>(device.Keys);
+        }
+
+        /// <summary>
+        /// The newest version's folder name as it is on disk, or null when the application is
+        /// unknown or has no version folders.
+        /// </summary>
+        public string FindApplicationVersion(string hardware, string type, string application)
+        {
+            DeviceItemDictionary device = FindDevice(hardware, type);
+            ApplicationVersionItem item;
+            if (device == null || !device.TryGetValue(application, out item))
+            {
+                return null;
+            }
+            return item.Version.RawValue;
+        }
+
+        private DeviceItemDictionary FindDevice(string hardware, string type)
+        {
+            HardwareItemDictionary hardwareItem;
+            DeviceItemDictionary device;
+            if (mHardwareList.TryGetValue(hardware, out hardwareItem) && hardwareItem.TryGetValue(type, out device))
+            {
+                return device;
+            }
+            return null;
+        }
     }
 
 }
