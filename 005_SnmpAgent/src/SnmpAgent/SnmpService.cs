@@ -85,7 +85,8 @@ namespace SnmpAgent {
 		        RedirectStandardError = true
 	        };
 	
-	        using (Process process = Process.Start(startInfo)) {
+	        // Not disposed: Mono closes the redirected streams on Dispose, ending the agent with a broken pipe.
+	        Process process = Process.Start(startInfo); {
 		        process.OutputDataReceived += (sendingProcess, line) => {
 			        // A null Data marks the end of the stream. Empty lines are dropped as well.
 			        if (line.Data != null && line.Data.Length > 0) {
