@@ -1,5 +1,6 @@
 using Draberia;
 using Draberia.Diagnostics;
+using Draberia.ProgramUpdater;
 using System;
 using System.Configuration.Install;
 using System.Diagnostics;

@@ -1,3 +1,4 @@
+using Draberia.ProgramUpdater;
 using System;
 using System.Net.Sockets;
 using System.Net;

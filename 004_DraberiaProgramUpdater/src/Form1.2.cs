@@ -11,7 +11,7 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using Collections;
+using Draberia.Collections;
 using TFTPClient;
 using Tamir.SharpSsh;
 
@@ -72,7 +72,7 @@ namespace Draberia.ProgramUpdater
 				switch (instruction.Type.ToUpper())
 				{
 					case "KILL":
-						success = sendFile.Start(null, string.Format("kill_{0}", instruction.Process)) == Result.NoError;
+						success = sendFile.Start(null, string.Format("kill_{0}", instruction.Process)) == Result.Success;
 						break;
 					case "TRANSMIT":
 						// RemoteBasePath gets a trailing slash only when it is non-empty, so an
@@ -133,7 +133,7 @@ namespace Draberia.ProgramUpdater
 							mSendBySSH.Remove(downloadingInfo.applicationRow.Name);
 						}
 						
-						success = sendFile.Start(string.Format("{0}{1}", downloadingInfo.directoryPath, instruction.Source), string.Format("{0}{1}", bootpDestination, instruction.Destination)) == Result.NoError;
+						success = sendFile.Start(string.Format("{0}{1}", downloadingInfo.directoryPath, instruction.Source), string.Format("{0}{1}", bootpDestination, instruction.Destination)) == Result.Success;
 						break;
 					case "REBOOT":
 						// With the "ignore SBC reboot" option ticked, an SBC target is not
@@ -148,10 +148,10 @@ namespace Draberia.ProgramUpdater
 						// The cached SSH connection to this address is closed before the
 						// reconfigure request, since the device is about to restart.
 						this.mSSHClient.CloseSSHConnection(downloadingInfo.Address);
-						success = sendFile.Start(null, "reconfigure") == Result.NoError;
+						success = sendFile.Start(null, "reconfigure") == Result.Success;
 						break;
 					case "EXECUTE":
-						success = sendFile.Start(null, string.Format("execute_{0}", instruction.Destination)) == Result.NoError;
+						success = sendFile.Start(null, string.Format("execute_{0}", instruction.Destination)) == Result.Success;
 						break;
 					default:
 						break;
@@ -205,7 +205,7 @@ namespace Draberia.ProgramUpdater
 			{
 				bootpSource += '/';
 			}
-			success = receiveFile.Start(string.Format("{0}.{1}", localFile, instruction.Destination), string.Format("{0}{1}", bootpSource, instruction.Source)) == Result.NoError;
+			success = receiveFile.Start(string.Format("{0}.{1}", localFile, instruction.Destination), string.Format("{0}{1}", bootpSource, instruction.Source)) == Result.Success;
 			if (success)
 			{
 				downloadingInfo.instructionNumber++;
@@ -644,7 +644,7 @@ namespace Draberia.ProgramUpdater
 					}
 				}
 			}
-			Process.Start("notepad", sysview);
+			Process.Start("notepad", "\"" + sysview + "\"");
 			Cursor.Current = Cursors.Default;
 		}
 
@@ -833,7 +833,7 @@ namespace Draberia.ProgramUpdater
 		}
 
 		/// <summary>
-		/// The controls are re-enabled and bl raised only when the last outstanding read finishes.
+		/// The controls are re-enabled and ReceivingCompleted raised only when the last outstanding read finishes.
 		/// </summary>
 		private void ReceivingCompletedUpdateButtons()
 		{
@@ -842,9 +842,9 @@ namespace Draberia.ProgramUpdater
 				this.EnableToolStripButtons(true);
 				this.statusLabel.Text = "Ready";
 
-				if (bl != null)
+				if (ReceivingCompleted != null)
 				{	
-					bl(this,EventArgs.Empty);
+					ReceivingCompleted(this,EventArgs.Empty);
 				}
 			}
 			this.UpdateDownloadCounts();
@@ -868,9 +868,9 @@ namespace Draberia.ProgramUpdater
 				this.EnableToolStripButtons(true);
 				this.statusLabel.Text = "Ready";
 
-				if (bm != null)
+				if (DownloadingCompleted != null)
 				{
-					bm(this, EventArgs.Empty);
+					DownloadingCompleted(this, EventArgs.Empty);
 				}
 			}
 			this.UpdateDownloadCounts();

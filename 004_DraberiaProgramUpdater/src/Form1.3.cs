@@ -10,7 +10,6 @@
  using Draberia.Diagnostics;
  using Draberia.ProgramUpdater.Diagnostics;
  using TFTPClient;
- using Tamir.SharpSSH.jsch;
  using System.Timers;
  using System.Net.NetworkInformation;
  using System.Linq;
@@ -22,12 +21,6 @@
  {
      public partial class Form1 : Form
      {
-        private enum AutoSelectMode
-        {
-            SelectNewerThanCurrent,
-            SelectLatestFromDir
-        };
-
         /// <summary>
         /// Fills in the "new version" column for every application row in the device list, using
         /// the versions found in the update directory. The list is flat: each device row (Tag is a

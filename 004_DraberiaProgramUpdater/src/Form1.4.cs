@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.IO;
-using Draberia.TFTPClient;
+using TFTPClient;
 using System.Diagnostics;
 using System.Text;
 using Draberia.Diagnostics;

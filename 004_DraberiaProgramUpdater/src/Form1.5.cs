@@ -7,7 +7,7 @@ namespace Draberia.ProgramUpdater
   using System.Linq;
   using System.Threading;
   using System.Windows.Forms;
-  using Draberia.TFTPClient;
+  using TFTPClient;
 
   using Draberia;
   using Draberia.ProgramUpdater.Properties;

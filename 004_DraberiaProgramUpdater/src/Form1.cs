@@ -16,11 +16,8 @@ namespace Draberia.ProgramUpdater
 
 	using TFTPClient;
 	using Win32;
-	using Draberia.General;
-	using Draberia.General.Win32;
 	using Draberia;
 	using Tamir.SharpSsh;
-	using DraberiaHelpers;
 	using Draberia.Diagnostics;
 	using System.Xml.XPath;
 
@@ -83,7 +80,7 @@ namespace Draberia.ProgramUpdater
 			receivefile.ConnectTimeout = mTimeout;
 			receivefile.BlockTimeout = mTimeout;
 
-			if (receivefile.Start(tempFileName, fileName) == TFTPClient.Result.Starting)
+			if (receivefile.Start(tempFileName, fileName) == TFTPClient.Result.Success)
 			{
 				ReceivingStartedUpdateButtons();
 			}
@@ -150,7 +147,7 @@ namespace Draberia.ProgramUpdater
 			receivefile.DefaultRetries = 1;
 			receivefile.RetryCount = 1;
 
-			if (receivefile.Start(tempFileName, fileName) == TFTPClient.Result.Starting)
+			if (receivefile.Start(tempFileName, fileName) == TFTPClient.Result.Success)
 			{
 				ReceivingStartedUpdateButtons();
 			}

@@ -210,7 +210,7 @@ namespace Draberia.ProgramUpdater
 
             mOutputDelegate = OutputText;
             // Holds the last commands sent, for Up and Down recall.
-            mHistory = new CircularBuffer<string>(5, 1);
+            mHistory = new CircularBuffer<string>(5, CircularBuffer<string>.Options.StopAtInsert);
         }
 
         private void MultiTelnetDebug_Load(object sender, EventArgs e)

@@ -2,7 +2,7 @@ namespace Draberia.ProgramUpdater
 {
   using System;
   using System.IO;
-  using Draberia.TFTPClient;
+  using TFTPClient;
 
   public class ReceiveFileCompleteEventArgs : EventArgs
   {
@@ -141,7 +141,7 @@ namespace Draberia.ProgramUpdater
     {
       bool retry = false;
 
-      if (e.Result == Result.BlockTimeout)
+      if (e.Result == Result.ConnectFailed)
       {
         // The count is decremented before the test, so a RetryCount of 3 gives two retries before
         // failing. Errors other than block timeouts never retry.

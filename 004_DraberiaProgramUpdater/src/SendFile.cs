@@ -87,7 +87,7 @@ namespace Draberia.ProgramUpdater
             // Only timeouts are retried, and only while RetryCount is above zero. When RetryCount
             // reaches 2 the port switches to AltPort once and the retries reset. If the port is
             // already AltPort, no retry happens and Error is raised.
-            if (e.Result == (TFTPClient.Result.Timeout) && (RetryCount > 0))
+            if (e.Result == (TFTPClient.Result.ConnectFailed) && (RetryCount > 0))
             {
                 if (RetryCount == 2)
                 {

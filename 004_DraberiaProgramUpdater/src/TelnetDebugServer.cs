@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using System.IO;
+using System.Diagnostics;
 
 namespace Draberia.ProgramUpdater
 {
