@@ -12,6 +12,42 @@ namespace Draberia.ProgramUpdater.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("DraberiaDeskConnection")]
+        public string Adapter {
+            get {
+                return ((string)(this["Adapter"]));
+            }
+            set {
+                this["Adapter"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("root")]
+        public string SSHUser {
+            get {
+                return ((string)(this["SSHUser"]));
+            }
+            set {
+                this["SSHUser"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SSHPassword {
+            get {
+                return ((string)(this["SSHPassword"]));
+            }
+            set {
+                this["SSHPassword"] = value;
+            }
+        }
 
         private void SettingChangingEventHandler(object sender, global::System.Configuration.SettingChangingEventArgs e) {
         }
