@@ -138,6 +138,11 @@ namespace Draberia.ProgramUpdater
             {
                 Socket remote = (Socket)iar.AsyncState;
                 int recv = remote.EndReceive(iar);
+                if (recv == 0)
+                {
+                    // The client closed the connection: receive no more.
+                    return;
+                }
 
                 // Only a chunk that starts with IAC gets a reply. Any other input is read and
                 // discarded. Each such chunk sends the welcome line again.
