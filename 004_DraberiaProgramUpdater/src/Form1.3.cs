@@ -577,6 +577,7 @@
         {
             // Column 5 is owner-drawn. It shows a progress bar while a transfer's ProgressInfo is
             // visible, and status text otherwise.
+            e.DrawDefault = true;
             if (e.ColumnIndex == 5)
             {
                 if (e.SubItem.Tag != null)
@@ -584,6 +585,7 @@
                     ProgressInfo info = e.SubItem.Tag as ProgressInfo;
                     if (info.Visible == true)
                     {
+                        e.DrawDefault = false;
                         // Draws the item.
                         if (ProgressBarRenderer.IsSupported)
                         {
