@@ -773,7 +773,7 @@ namespace Draberia.ProgramUpdater
                     // BitConverter.ToUInt32 reads bytes 0 to 3 in the machine's byte order, which
                     // is little-endian on x86 Windows, and that value goes through ReverseBytes
                     // before the compare.
-                    if (DRABERIA_MAC_HI == ReverseBytes(BitConverter.ToUInt32(byteArray, 0)))
+                    if (byteArray.Length >= 4 && DRABERIA_MAC_HI == ReverseBytes(BitConverter.ToUInt32(byteArray, 0)))
                     {
                         List<string> addressList = new List<string>();
                         IPInterfaceProperties adapterProperties = ni.GetIPProperties();

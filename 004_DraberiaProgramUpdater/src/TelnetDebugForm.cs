@@ -101,6 +101,11 @@ namespace Draberia.ProgramUpdater
             {
                 Socket localSocket = (Socket)iar.AsyncState;
                 int recvBytes = localSocket.EndReceive(iar);
+                if (recvBytes == 0)
+                {
+                    // The device closed the connection: receive no more.
+                    return;
+                }
 
                 // Only the first byte is tested. A received chunk that starts with 255 is dropped
                 // whole, including any text after the leading commands.
