@@ -28,13 +28,13 @@ namespace Draberia.ProgramUpdater
 			DownloadSet.InstructionRow instruction = downloadingInfo.GetInstructionRow(downloadingInfo.instructionNumber);
 
 			// A TIMEOUT instruction only changes the per-block timeout used by later sends; it
-			// moves to the next instruction straight away and its own result is not returned.
+			// moves to the next instruction straight away and returns that instruction's result.
 			if ("TIMEOUT" == instruction.Type.ToUpper())
 			{
 				mSetTimeout = instruction.Timeout;
 				Trace.WriteLine(string.Format("Encountered Timeout Command Timeout now {0}ms", this.mSetTimeout));
 				downloadingInfo.instructionNumber++;
-				this.StartSendInstruction(downloadingInfo);
+				return this.StartSendInstruction(downloadingInfo);
 			}
 			else
 			{
