@@ -810,10 +810,11 @@ namespace Draberia.ProgramUpdater
 				deviceList.Invalidate(cell.Bounds);
 
 				// Set to 1 so that DownloadComplete brings the count back to zero and the device
-				// is not marked for reboot.
+				// is not marked for reboot; the sending count is raised for the same reason.
 				applicationRow.ApplicationsRow.DeviceRow.DownloadsInProgress = 1;
 				applicationRow.ApplicationsRow.DeviceRow.NeedsRebooting = false;
 
+				DownloadingStartedUpdateButtons();
 				DownloadComplete(applicationItem, true, true);
 
 				if (filenameNotKnown == false)
