@@ -249,10 +249,35 @@ static int CompareRoute(const void *left, const void *right)
     return (l > r) - (l < r);
 }
 
+/* Answers a Get...Table call from rows read from the file: the row count, then the rows (sorted when
+   bOrder is set), or the size needed when the caller's buffer is missing or too small. */
+static DWORD CopyTable(DWORD *pTable, DWORD *pdwSize, void *rows, int count, size_t rowSize, BOOL bOrder,
+                       int (*compare)(const void *, const void *))
+{
+    DWORD needed;
+
+    if (count == 0)
+    {
+        return ERROR_NO_DATA;
+    }
+    needed = sizeof(DWORD) + count * rowSize;
+    if (pTable == NULL || *pdwSize < needed)
+    {
+        *pdwSize = needed;
+        return ERROR_INSUFFICIENT_BUFFER;
+    }
+    if (bOrder)
+    {
+        qsort(rows, count, rowSize, compare);
+    }
+    pTable[0] = count;
+    memcpy(pTable + 1, rows, count * rowSize);
+    return NO_ERROR;
+}
+
 DWORD GetIpNetTable(MIB_IPNETTABLE *pIpNetTable, DWORD *pdwSize, BOOL bOrder)
 {
     Tables tables;
-    DWORD needed;
 
     if (pdwSize == NULL)
     {
@@ -263,23 +288,7 @@ DWORD GetIpNetTable(MIB_IPNETTABLE *pIpNetTable, DWORD *pdwSize, BOOL bOrder)
         return ERROR_ACCESS_DENIED;
     }
     CloseTables(&tables, 0);
-    if (tables.arpCount == 0)
-    {
-        return ERROR_NO_DATA;
-    }
-    needed = sizeof(DWORD) + tables.arpCount * sizeof(MIB_IPNETROW);
-    if (pIpNetTable == NULL || *pdwSize < needed)
-    {
-        *pdwSize = needed;
-        return ERROR_INSUFFICIENT_BUFFER;
-    }
-    if (bOrder)
-    {
-        qsort(tables.arp, tables.arpCount, sizeof(MIB_IPNETROW), CompareArp);
-    }
-    pIpNetTable->dwNumEntries = tables.arpCount;
-    memcpy(pIpNetTable->table, tables.arp, tables.arpCount * sizeof(MIB_IPNETROW));
-    return NO_ERROR;
+    return CopyTable((DWORD *)pIpNetTable, pdwSize, tables.arp, tables.arpCount, sizeof(MIB_IPNETROW), bOrder, CompareArp);
 }
 
 /* Adds the row; a row for the same interface and address is replaced. */
@@ -377,7 +386,6 @@ DWORD GetBestInterface(DWORD dwDestAddr, DWORD *pdwBestIfIndex)
 DWORD GetIpForwardTable(MIB_IPFORWARDTABLE *pIpForwardTable, DWORD *pdwSize, BOOL bOrder)
 {
     Tables tables;
-    DWORD needed;
 
     if (pdwSize == NULL)
     {
@@ -388,23 +396,8 @@ DWORD GetIpForwardTable(MIB_IPFORWARDTABLE *pIpForwardTable, DWORD *pdwSize, BOO
         return ERROR_ACCESS_DENIED;
     }
     CloseTables(&tables, 0);
-    if (tables.routeCount == 0)
-    {
-        return ERROR_NO_DATA;
-    }
-    needed = sizeof(DWORD) + tables.routeCount * sizeof(MIB_IPFORWARDROW);
-    if (pIpForwardTable == NULL || *pdwSize < needed)
-    {
-        *pdwSize = needed;
-        return ERROR_INSUFFICIENT_BUFFER;
-    }
-    if (bOrder)
-    {
-        qsort(tables.route, tables.routeCount, sizeof(MIB_IPFORWARDROW), CompareRoute);
-    }
-    pIpForwardTable->dwNumEntries = tables.routeCount;
-    memcpy(pIpForwardTable->table, tables.route, tables.routeCount * sizeof(MIB_IPFORWARDROW));
-    return NO_ERROR;
+    return CopyTable((DWORD *)pIpForwardTable, pdwSize, tables.route, tables.routeCount, sizeof(MIB_IPFORWARDROW), bOrder,
+                     CompareRoute);
 }
 
 /* A route is the same route when destination, mask, next hop and interface match. */
