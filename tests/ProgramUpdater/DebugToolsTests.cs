@@ -15,6 +15,8 @@ using Draberia.ProgramUpdater.Diagnostics;
 using Microsoft.Win32;
 using Xunit;
 
+using static Draberia.Tests.FormReflection;
+
 namespace Draberia.Tests
 {
     /// <summary>
@@ -26,7 +28,6 @@ namespace Draberia.Tests
     /// </summary>
     public class DebugToolsTests : IDisposable
     {
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
         private const string CusterKey = @".DEFAULT\Software\Draberia\Custer";
         private static readonly string PuttyLog = Path.Combine(Path.GetTempPath(), "putty.log");
 
@@ -86,11 +87,6 @@ namespace Draberia.Tests
             DeviceStandIn standIn = new DeviceStandIn(Path.Combine(mDir, "devices"), addresses);
             mCleanup.Add(standIn.Dispose);
             return standIn;
-        }
-
-        private static object Get(object target, string field)
-        {
-            return target.GetType().GetField(field, Private).GetValue(target);
         }
 
         private static void Set(object target, string field, object value)
@@ -179,20 +175,6 @@ namespace Draberia.Tests
                 dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
             }
             dialog.Controls.OfType<Button>().First(b => b.Text == "OK" || b.Text == "Open" || b.Text == "Save").PerformClick();
-        }
-
-        /// <summary>
-        /// Pumps this thread's messages until the condition holds; fails after ten seconds.
-        /// </summary>
-        private static void WaitFor(Func<bool> condition, string what)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < end, "Timed out waiting for " + what);
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
         }
 
         /// <summary>
@@ -289,17 +271,17 @@ namespace Draberia.Tests
             form.ConnectAddress = "127.0.9.1";
             form.Show();
             RichTextBox output = (RichTextBox)Get(form, "DebugOut");
-            WaitFor(() => output.Text.Contains("127.0.9.1 device stand-in, telnet port 23"), "the banner");
+            WaitFor(() => output.Text.Contains("127.0.9.1 device stand-in, telnet port 23"), "the banner", 10);
 
             // Typed at a typist's pace: each key is sent from the same one-byte buffer.
             foreach (char key in "version\r")
             {
                 Call(form, "DebugOut_KeyPress", output, new KeyPressEventArgs(key));
                 DateTime next = DateTime.Now.AddMilliseconds(50);
-                WaitFor(() => DateTime.Now > next, "the next key");
+                WaitFor(() => DateTime.Now > next, "the next key", 10);
             }
 
-            WaitFor(() => output.Text.Contains("127.0.9.1: version"), "the answer");
+            WaitFor(() => output.Text.Contains("127.0.9.1: version"), "the answer", 10);
             Assert.Equal("Connected to 127.0.9.1", form.Text);
         }
 
@@ -313,7 +295,7 @@ namespace Draberia.Tests
 
             MultiTelnetDebug window = Application.OpenForms.OfType<MultiTelnetDebug>().Single();
             Assert.Equal(cards, Tabs(window).Select(t => t.Text));
-            WaitFor(() => Tabs(window).All(t => Rows(t).Any(r => r.Contains("device stand-in, telnet port 23"))), "every card's banner");
+            WaitFor(() => Tabs(window).All(t => Rows(t).Any(r => r.Contains("device stand-in, telnet port 23"))), "every card's banner", 10);
             foreach (string card in cards)
             {
                 Assert.True(standIn.WaitForLog(card + " SWITCH: SetArp ip=127.0.0.1 mac=00-00-00-00-00-00"), card);
@@ -327,7 +309,7 @@ namespace Draberia.Tests
             string[][] rows = null;
             WhenOpen(f => f is MultiTelnetDebug, window =>
             {
-                WaitFor(() => Tabs(window).All(t => Rows(t).Length > 0), "both banners");
+                WaitFor(() => Tabs(window).All(t => Rows(t).Length > 0), "both banners", 10);
                 rows = Tabs(window).Select(Rows).ToArray();
                 window.Close();
             });
@@ -346,7 +328,7 @@ namespace Draberia.Tests
             MultiTelnetDebug window = new MultiTelnetDebug();
             window.AddressList = addresses.Select(a => new KeyValuePair<string, int>(a, 23)).ToList();
             window.Show();
-            WaitFor(() => Rows(Tabs(window)[0]).Length > 0, "the banner");
+            WaitFor(() => Rows(Tabs(window)[0]).Length > 0, "the banner", 10);
             return window;
         }
 
@@ -367,10 +349,10 @@ namespace Draberia.Tests
 
             Call(window, "startCaptureToolStripMenuItem_Click");
             TypeLine(window, page, "status");
-            WaitFor(() => Rows(page).Contains("127.0.9.1: status"), "the answer");
+            WaitFor(() => Rows(page).Contains("127.0.9.1: status"), "the answer", 10);
             Call(window, "stopCaptureToolStripMenuItem_Click");
             TypeLine(window, page, "after");
-            WaitFor(() => Rows(page).Contains("127.0.9.1: after"), "the second answer");
+            WaitFor(() => Rows(page).Contains("127.0.9.1: after"), "the second answer", 10);
 
             // Only the card that answered has a file, holding the lines seen while capturing.
             Assert.Equal(new[] { "127.0.9.1_23.txt" }, Directory.GetFiles(mDir, "127.*").Select(Path.GetFileName));
@@ -385,7 +367,7 @@ namespace Draberia.Tests
         {
             StandIn("127.0.9.1", "127.0.9.2");
             MultiTelnetDebug window = OpenMultiTelnet("127.0.9.1", "127.0.9.2");
-            WaitFor(() => Rows(Tabs(window)[1]).Length > 0, "the second banner");
+            WaitFor(() => Rows(Tabs(window)[1]).Length > 0, "the second banner", 10);
             WhenOpen(f => f.Text == "Save file as...", dialog => Choose(dialog, Path.Combine(mDir, "cards.txt")));
 
             Call(window, "saveCurrentAsToolStripMenuItem_Click");
@@ -413,7 +395,7 @@ namespace Draberia.Tests
             UdpDebugForm window = Application.OpenForms.OfType<UdpDebugForm>().Single();
             TabPage page = Tabs(window).Single();
             Assert.Equal("127.0.1.254", page.Text);
-            WaitFor(() => Rows(page).Length == 3, "the answer to ?");
+            WaitFor(() => Rows(page).Length == 3, "the answer to ?", 10);
             Assert.Equal("127.0.1.254 debug service", Rows(page)[0]);
         }
 
@@ -596,7 +578,7 @@ namespace Draberia.Tests
             Call(mForm, "LaunchPutty", new List<string> { " -telnet 127.0.5.0 55555", " -telnet 127.0.6.0 55555" });
 
             Assert.Equal(putty, Registry.CurrentUser.OpenSubKey(CusterKey).GetValue("PuttyLocation"));
-            WaitFor(() => PuttyStarts().Contains("-telnet 127.0.6.0 55555"), "the second putty");
+            WaitFor(() => PuttyStarts().Contains("-telnet 127.0.6.0 55555"), "the second putty", 10);
             Assert.Contains("-telnet 127.0.5.0 55555", PuttyStarts());
             Assert.Contains(File.ReadAllLines(Path.Combine(mDir, "iphlpapi.txt")), line => line.Contains(" 127.0.5.0 00-0d-07-00-05-00 static"));
         }
@@ -625,7 +607,7 @@ namespace Draberia.Tests
 
             Call(mForm, "puttyToolStripMenuItem_Click");
 
-            WaitFor(() => PuttyStarts().Contains("-telnet 127.0.128.9 23"), "putty");
+            WaitFor(() => PuttyStarts().Contains("-telnet 127.0.128.9 23"), "putty", 10);
         }
 
         [Fact]
@@ -699,7 +681,7 @@ namespace Draberia.Tests
                 device.Send(answer, answer.Length, asker);
 
                 TabPage page = Tabs(window).Single();
-                WaitFor(() => Rows(page).Length == 3, "three lines");
+                WaitFor(() => Rows(page).Length == 3, "three lines", 10);
                 Assert.Equal(new[] { "first", "second", "third" }, Rows(page));
             }
         }
@@ -714,7 +696,7 @@ namespace Draberia.Tests
                 MultiTelnetDebug window = new MultiTelnetDebug();
                 window.AddressList = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("127.0.9.3", ((IPEndPoint)device.LocalEndpoint).Port) };
                 window.Show();
-                WaitFor(device.Pending, "the connection");
+                WaitFor(device.Pending, "the connection", 10);
                 using (TcpClient client = device.AcceptTcpClient())
                 {
                     NetworkStream stream = client.GetStream();
@@ -728,12 +710,12 @@ namespace Draberia.Tests
                     byte[] negotiation = new byte[] { 255, 251, 1 }.Concat(Encoding.ASCII.GetBytes("hidden\r\n")).ToArray();
                     stream.Write(negotiation, 0, negotiation.Length);
                     DateTime pause = DateTime.Now.AddMilliseconds(300);
-                    WaitFor(() => DateTime.Now > pause, "a pause between the chunks");
+                    WaitFor(() => DateTime.Now > pause, "a pause between the chunks", 10);
                     byte[] lines = Encoding.ASCII.GetBytes("one\r\n\r\n two \r\nthree");
                     stream.Write(lines, 0, lines.Length);
 
                     TabPage page = Tabs(window).Single();
-                    WaitFor(() => Rows(page).Length == 3, "three lines");
+                    WaitFor(() => Rows(page).Length == 3, "three lines", 10);
                     Assert.Equal(new[] { "one", "two", "three" }, Rows(page));
                 }
             }

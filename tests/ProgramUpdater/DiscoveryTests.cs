@@ -8,6 +8,8 @@ using System.Windows.Forms;
 using Draberia.ProgramUpdater;
 using Xunit;
 
+using static Draberia.Tests.FormReflection;
+
 namespace Draberia.Tests
 {
     /// <summary>
@@ -17,13 +19,6 @@ namespace Draberia.Tests
     /// </summary>
     public class DiscoveryTests
     {
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-        private static object Field(Form1 form, string name)
-        {
-            return typeof(Form1).GetField(name, Private).GetValue(form);
-        }
-
         private static Form1 NewForm(string adapter = "lo")
         {
             ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(Form1).Assembly
@@ -56,15 +51,15 @@ namespace Draberia.Tests
             using (Form1 form = NewForm())
             {
                 form.Show();
-                ToolStripStatusLabel status = (ToolStripStatusLabel)Field(form, "statusLabel");
+                ToolStripStatusLabel status = (ToolStripStatusLabel)Get(form, "statusLabel");
                 DateTime end = DateTime.Now.AddSeconds(60);
-                while (!(status.Text == "Ready" && (int)Field(form, "mTotalExpectedDevices") > 0) && DateTime.Now < end)
+                while (!(status.Text == "Ready" && (int)Get(form, "mTotalExpectedDevices") > 0) && DateTime.Now < end)
                 {
                     Application.DoEvents();
                     Thread.Sleep(20);
                 }
 
-                ListView list = (ListView)Field(form, "deviceList");
+                ListView list = (ListView)Get(form, "deviceList");
                 foreach (string address in served)
                 {
                     DevicesSet config = new DevicesSet();
@@ -86,7 +81,7 @@ namespace Draberia.Tests
                     }
                 }
                 Assert.Equal(Color.LightSalmon, list.FindItemWithText("127.0.6.0", true, 0, false).ForeColor);
-                Assert.Equal(served.Length, (int)Field(form, "mTotalDevicesFound"));
+                Assert.Equal(served.Length, (int)Get(form, "mTotalDevicesFound"));
             }
             Directory.Delete(root, true);
         }
@@ -99,7 +94,7 @@ namespace Draberia.Tests
                 form.Show();
                 Application.DoEvents();
 
-                ListView list = (ListView)Field(form, "deviceList");
+                ListView list = (ListView)Get(form, "deviceList");
                 Assert.Equal(1, list.Items.Count);
                 Assert.Equal("No devices", list.Items[0].Text);
                 Assert.Equal(Color.Red, list.Items[0].BackColor);
@@ -113,7 +108,7 @@ namespace Draberia.Tests
             {
                 DevicesSet config = new DevicesSet();
                 config.ReadXml(DeviceStandIn.RepoFile("stubs/device/devices/127.0.1.0/config.xml"));
-                ListView list = (ListView)Field(form, "deviceList");
+                ListView list = (ListView)Get(form, "deviceList");
                 list.Items.Clear();
                 list.Items.Add(((DevicesSet.DeviceRow)config.Device.Rows[0]).Name);
                 foreach (DevicesSet.ApplicationRow application in config.Application)
@@ -125,8 +120,8 @@ namespace Draberia.Tests
 
                 typeof(Form1).GetMethod("UpdateDevices", Private).Invoke(form, null);
 
-                Assert.Equal(0, ((System.Collections.ICollection)Field(form, "mDownloadDeviceList")).Count);
-                Assert.Equal("No applications selected for download", ((ToolStripStatusLabel)Field(form, "statusLabel")).Text);
+                Assert.Equal(0, ((System.Collections.ICollection)Get(form, "mDownloadDeviceList")).Count);
+                Assert.Equal("No applications selected for download", ((ToolStripStatusLabel)Get(form, "statusLabel")).Text);
             }
         }
     }

@@ -16,6 +16,8 @@ using Draberia.ProgramUpdater;
 using TFTPClient;
 using Xunit;
 
+using static Draberia.Tests.FormReflection;
+
 namespace Draberia.Tests
 {
     /// <summary>
@@ -26,7 +28,6 @@ namespace Draberia.Tests
     /// </summary>
     public class DownloadTests : IDisposable
     {
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
         private const string Sbc1 = "127.0.1.0";
         private const string Sbc2 = "127.0.2.0";
         private const string Dsp1 = "127.0.3.1";
@@ -136,11 +137,6 @@ namespace Draberia.Tests
             return data;
         }
 
-        private static object Get(object target, string field)
-        {
-            return target.GetType().GetField(field, Private).GetValue(target);
-        }
-
         private static object Invoke(object target, string method, params object[] args)
         {
             return target.GetType().GetMethods(Private).Single(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
@@ -186,7 +182,7 @@ namespace Draberia.Tests
             mForm = new Form1();
             mForm.Disposed += delegate { dialogs.Dispose(); };
             mForm.Show();
-            WaitFor(() => Status == "Ready" && (int)Get(mForm, "mTotalExpectedDevices") > 0 && DeviceLine(Dsp2) != null, "the device list");
+            WaitFor(() => Status == "Ready" && (int)Get(mForm, "mTotalExpectedDevices") > 0 && DeviceLine(Dsp2) != null, "the device list", 30);
         }
 
         private string Status
@@ -227,20 +223,9 @@ namespace Draberia.Tests
             Click(item);
         }
 
-        private static void WaitFor(Func<bool> condition, string what)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < end, "Timed out waiting for " + what);
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
         private void WaitForReboots(params string[] addresses)
         {
-            WaitFor(() => addresses.All(address => DeviceLine(address).SubItems[5].Text == "Rebooted"), "the reboots");
+            WaitFor(() => addresses.All(address => DeviceLine(address).SubItems[5].Text == "Rebooted"), "the reboots", 30);
         }
 
         [Fact]
@@ -439,7 +424,7 @@ namespace Draberia.Tests
             Click("applyToolButton");
 
             started();
-            WaitFor(() => completed, "the download");
+            WaitFor(() => completed, "the download", 30);
             Assert.Null(AppLine(Pc, "JDeskPanel"));
             Assert.Equal(File.ReadAllBytes(Path.Combine(version, "jdeskpanel.jar")), File.ReadAllBytes("/home/montana/" + mScpName));
             Assert.Equal("desk=1\n", File.ReadAllText("/home/montana/" + mScpName + ".cfg"));
@@ -546,7 +531,7 @@ namespace Draberia.Tests
                 Assert.True((bool)Invoke(mForm, "StartSendInstruction", info));
             }
 
-            WaitFor(() => lines.All(line => line.SubItems[5].Text == "Downloaded"), "the sends");
+            WaitFor(() => lines.All(line => line.SubItems[5].Text == "Downloaded"), "the sends", 30);
             string[] requests = mStandIn.LogText.Split('\n').Where(line => line.Contains("WRQ kill_p from")).ToArray();
             foreach (string address in limited.Concat(other))
             {

@@ -1,0 +1,35 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Draberia.Tests
+{
+    /// <summary>
+    /// Reading Form1's private state and waiting on its message loop, for the tests that drive it.
+    /// </summary>
+    internal static class FormReflection
+    {
+        internal const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+        internal static object Get(object target, string field)
+        {
+            return target.GetType().GetField(field, Private).GetValue(target);
+        }
+
+        /// <summary>
+        /// Runs the message loop until condition holds; fails naming what after seconds.
+        /// </summary>
+        internal static void WaitFor(Func<bool> condition, string what, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "Timed out waiting for " + what);
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+    }
+}
