@@ -228,9 +228,10 @@ namespace Draberia.ProgramUpdater
 			
 			DevicesSet.ApplicationRow applicationRow = item.Tag as DevicesSet.ApplicationRow;
 			// An item with no ApplicationRow tag is the device line used for a reboot, so a
-			// successful finish here means the reboot was sent.
+			// successful finish here means the reboot was sent, and RebootDevice's count is taken off.
 			if (success && null == applicationRow)
 			{
+				(item.Tag as DevicesSetDeviceRowPair).DeviceRow.DownloadsInProgress--;
 				this.DownloadingCompleteUpdateButtons();
 				RemoveApplications(item);
 				item.SubItems[5].Text = "Rebooted";

@@ -394,6 +394,20 @@ namespace Draberia.Tests
             Assert.DoesNotContain(Dsp1 + " COMMAND", mStandIn.LogText);
         }
 
+        [Fact]
+        public void ADeviceRebootedBeforeIsRebootedAgainAfterItsDownloadAndTheNextOneStarts()
+        {
+            Start();
+            ContextClick(DeviceLine(Dsp1), "rebootContextMenuItem");
+            WaitForReboots(Dsp1);
+            Click("selectLatestToolStripButton");
+
+            Click("applyToolButton");
+
+            Func<string, int> reboots = address => mStandIn.LogText.Split('\n').Count(line => line.Contains(address + " COMMAND: REBOOT"));
+            WaitFor(() => reboots(Dsp1) == 2 && reboots(Dsp2) == 1, "a reboot of each card after its download", 30);
+        }
+
         /// <summary>
         /// The Config PC (127.0.0.1) gets JDeskPanel, which base.xml names in SendBySSH, with "No
         /// SSH" unticked; "../" in a destination is montana's home. Waits for the download.
