@@ -924,7 +924,8 @@ namespace Draberia.ProgramUpdater
 			else
 			{
 				DownloadingInfo downloadingInfo = (DownloadingInfo)data;
-				DownloadSet.InstructionRow instruction = downloadingInfo.GetInstructionRow(downloadingInfo.instructionNumber);
+				// After a failure ScpIoError has stepped back one, to -1 on the first instruction.
+				DownloadSet.InstructionRow instruction = downloadingInfo.GetInstructionRow(Math.Max(0, downloadingInfo.instructionNumber));
 				Console.WriteLine("SCP Thread ended for " + instruction.Destination);
 				// Each ended SCP thread moves on one instruction; the next one starts until
 				// Complete is true.

@@ -460,18 +460,20 @@ namespace Draberia.Tests
             Assert.Equal(100007m, (decimal)Get(progress, "Value"));
         }
 
-        [Fact]
-        public void AnScpTransferThatFailsIsTriedAgainOnANewConnection()
+        [Theory]
+        [InlineData(".cfg")] // the script's first instruction
+        [InlineData("")]
+        public void AnScpTransferThatFailsIsTriedAgainOnANewConnection(string extension)
         {
-            // A file montana may not overwrite makes the jar's first upload fail; it goes once that
-            // failure is reported.
-            File.WriteAllText("/home/montana/" + mScpName, "root's");
+            // A file montana may not overwrite makes that upload fail; it goes once that failure is
+            // reported.
+            File.WriteAllText("/home/montana/" + mScpName + extension, "root's");
             Tamir.SharpSsh.Scp first = null;
 
             DownloadByScp(() =>
             {
                 first = Connection;
-                first.OnTransferIoException += tag => File.Delete("/home/montana/" + mScpName);
+                first.OnTransferIoException += tag => File.Delete("/home/montana/" + mScpName + extension);
             });
 
             Assert.NotSame(first, Connection);
