@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -431,18 +430,11 @@ namespace Draberia.Tests
         }
 
         /// <summary>
-        /// The Diagnostics dialog as its constructor would make it on a console. The constructor
-        /// itself looks up the adapter named DraberiaDeskConnection, which no Linux interface can be
-        /// named, and throws a NullReferenceException here; so the form is built by Form's
-        /// constructor and the dialog's own InitializeComponent, with the console information of lo.
+        /// The Diagnostics dialog as the menu makes it, on the adapter of the Adapter setting (lo).
         /// </summary>
         private DiagnosticsForm DiagnosticsOnLoopback()
         {
-            DiagnosticsForm dialog = (DiagnosticsForm)FormatterServices.GetUninitializedObject(typeof(DiagnosticsForm));
-            typeof(Form).GetConstructor(Type.EmptyTypes).Invoke(dialog, null);
-            typeof(DiagnosticsForm).GetMethod("InitializeComponent", Private).Invoke(dialog, null);
-            Set(dialog, "mParent", mForm);
-            Set(dialog, "consoleInfo", ConsoleInformation.GetConsoleInformation("lo"));
+            DiagnosticsForm dialog = new DiagnosticsForm(mForm);
             dialog.Show();
             return dialog;
         }
@@ -453,16 +445,24 @@ namespace Draberia.Tests
         }
 
         [Fact]
-        public void DiagnosticsGoSendsGoForTheConsoleToHost0Dot1()
+        public void DiagnosticsFromTheMenuSendsGoToHost0Dot1AndGivesBackTheTransferSettings()
         {
             DeviceStandIn standIn = StandIn("127.0.0.1");
             NewForm1();
-            DiagnosticsForm dialog = DiagnosticsOnLoopback();
+            WhenOpen(f => f is DiagnosticsForm, dialog =>
+            {
+                Control<Button>(dialog, "goButton").PerformClick();
+                Control<NumericUpDown>(dialog, "retry").Value = 7;
+                Control<NumericUpDown>(dialog, "connecttimeout").Value = 4500;
+                Control<NumericUpDown>(dialog, "tftpholdoff").Value = 300;
+                dialog.Close();
+            });
 
-            Control<Button>(dialog, "goButton").PerformClick();
+            Call(mForm, "diagnosticsToolStripMenuItem_Click");
 
             Assert.True(standIn.WaitForLog("127.0.0.1 SWITCH: GO console=127.0 routeMode=Normal"));
             Assert.Contains(File.ReadAllLines(Path.Combine(mDir, "iphlpapi.txt")), line => line.Contains(" 127.0.0.1 00-0d-07-00-00-01 static"));
+            Assert.Equal(new[] { 7, 4500, 300 }, new[] { "mRetry", "mTimeout", "mHoldOffTime" }.Select(field => (int)Get(mForm, field)));
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace Draberia.ProgramUpdater.Diagnostics
         /// <summary>
         /// A field initializer runs before the constructor body, so Prefix is available there.
         /// </summary>
-        private ConsoleInformation consoleInfo = ConsoleInformation.GetConsoleInformation("DraberiaDeskConnection");
+        private ConsoleInformation consoleInfo = ConsoleInformation.GetConsoleInformation(Properties.Settings.Default.Adapter);
 
         public DiagnosticsForm(Form1 Parent)
         {
