@@ -243,10 +243,11 @@ namespace Draberia.ProgramUpdater
         private void showRouteInfoToolStripMenuItem_Click(object sender, EventArgs e)
         {
             UdpDebugForm telnetDebug = new UdpDebugForm();
-            // The address and port 49163 are fixed and do not depend on the console's address.
+            // Port 49163 is fixed; the address is the application setting RouteInfoAddress, not
+            // derived from the console's address.
             telnetDebug.ConnectPort = 49163;
             telnetDebug.AddressList = new List<string>();
-            telnetDebug.AddressList.Add("192.168.128.254");
+            telnetDebug.AddressList.Add(Properties.Settings.Default.RouteInfoAddress);
             telnetDebug.Show();
         }
         private void debugDSPsToolStripMenuItem_Click(object sender, EventArgs e)

@@ -72,13 +72,17 @@ namespace Draberia.Tests
         /// </summary>
         private Form1 NewForm1()
         {
-            ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(Form1).Assembly.GetType("Draberia.ProgramUpdater.Properties.Settings").GetProperty("Default", Private).GetValue(null);
-            settings["Adapter"] = "lo";
+            Settings()["Adapter"] = "lo";
             mForm = new Form1();
             // What ReloadMainView does first: the designer's sample lines go, the console is found.
             DeviceList().Items.Clear();
             Set(mForm, "mConsoleInformation", ConsoleInformation.GetConsoleInformation("lo"));
             return mForm;
+        }
+
+        private static ApplicationSettingsBase Settings()
+        {
+            return (ApplicationSettingsBase)typeof(Form1).Assembly.GetType("Draberia.ProgramUpdater.Properties.Settings").GetProperty("Default", Private).GetValue(null);
         }
 
         private DeviceStandIn StandIn(params string[] addresses)
@@ -507,6 +511,22 @@ namespace Draberia.Tests
                 "127.0.1.254 SWITCH: DspGoOverride on", "127.0.2.254 SWITCH: DspGoOverride on",
                 "127.0.1.254 SWITCH: DspGoOverride off", "127.0.2.254 SWITCH: DspGoOverride off"
             }, overrides);
+        }
+
+        [Fact]
+        public void ShowRouteInfoAsksTheSwitchOfTheRouteInfoAddressSetting()
+        {
+            StandIn("127.0.1.254");
+            NewForm1();
+            Set(mForm, "mSelectedDeviceItem", AddDevice("Switch", "SW5709-R1", "127.0.1.254", "SwitchCore"));
+            Settings()["RouteInfoAddress"] = "127.0.1.254";
+            mCleanup.Add(() => Settings().Reload());
+
+            Call(mForm, "showRouteInfoToolStripMenuItem_Click");
+
+            TabPage page = Tabs(Application.OpenForms.OfType<UdpDebugForm>().Single()).Single();
+            Assert.Equal("127.0.1.254", page.Text);
+            WaitFor(() => Rows(page).Length == 3, "the answer to ?", 10);
         }
 
         [Fact]

@@ -49,6 +49,15 @@ namespace Draberia.ProgramUpdater.Properties {
             }
         }
 
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("192.168.128.254")]
+        public string RouteInfoAddress {
+            get {
+                return ((string)(this["RouteInfoAddress"]));
+            }
+        }
+
         private void SettingChangingEventHandler(object sender, global::System.Configuration.SettingChangingEventArgs e) {
         }
         
