@@ -105,7 +105,7 @@ namespace Draberia.Tests
         }
 
         [Fact]
-        public void SetDefaultGatewayReplacesTheAdaptersDefaultRoute()
+        public void SetDefaultGatewayReplacesTheAdaptersDefaultRouteThatGetDefaultGatewayReads()
         {
             IPHelper.SetDefaultGateway(IPAddress.Parse("127.0.0.254"), "lo");
             IPHelper.SetDefaultGateway(IPAddress.Parse("127.0.0.253"), "lo");
@@ -113,6 +113,7 @@ namespace Draberia.Tests
             string[] defaults = Array.FindAll(File.ReadAllLines(mTablesFile), line => line.StartsWith("route 0.0.0.0 0.0.0.0 "));
             Assert.Single(defaults);
             Assert.Contains(" 127.0.0.253 ", defaults[0]);
+            Assert.Equal("127.0.0.253", IPHelper.GetDefaultGateway("lo"));
         }
 
         [Fact]

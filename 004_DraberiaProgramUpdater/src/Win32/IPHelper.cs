@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
 namespace Win32
@@ -37,7 +36,7 @@ namespace Win32
 
     /// <summary>
     /// The ARP and route tables through the IP Helper API, and an adapter's hardware address and
-    /// gateway through System.Net.NetworkInformation. A failing call throws Win32Exception with
+    /// index through System.Net.NetworkInformation. A failing call throws Win32Exception with
     /// its error code.
     /// </summary>
     public static class IPHelper
@@ -142,15 +141,17 @@ namespace Win32
         }
 
         /// <summary>
-        /// The named adapter's first IPv4 gateway, or an empty string when it has none.
+        /// The next hop of the named adapter's first default route in the route table, or an empty
+        /// string when it has none.
         /// </summary>
         public static string GetDefaultGateway(string adapterName)
         {
-            foreach (GatewayIPAddressInformation gateway in FindAdapter(adapterName).GetIPProperties().GatewayAddresses)
+            int index = FindAdapter(adapterName).GetIPProperties().GetIPv4Properties().Index;
+            foreach (ForwardRow route in ReadTable<ForwardRow>(delegate(IntPtr buffer, ref int size) { return GetIpForwardTable(buffer, ref size, false); }))
             {
-                if (gateway.Address.AddressFamily == AddressFamily.InterNetwork)
+                if (route.Dest == 0 && route.Mask == 0 && route.IfIndex == index)
                 {
-                    return gateway.Address.ToString();
+                    return new IPAddress(route.NextHop).ToString();
                 }
             }
             return string.Empty;
