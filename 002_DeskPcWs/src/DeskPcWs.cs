@@ -628,7 +628,7 @@ namespace DeskPcWs
             {
                 foreach (UnicastIPAddressInformation info in i.GetIPProperties().UnicastAddresses)
                 {
-                    if ("DraberiaDeskConnection" == i.Name)
+                    if (FabricSetup.Instance.AdapterName == i.Name)
                     {
                         if (DeskPcWs.mPreviousStatus != i.OperationalStatus)
                         {
@@ -687,6 +687,8 @@ namespace DeskPcWs
                 LOG("Draberia Service Thread Worker running", EventLogEntryType.Information, EventLogMode.Information);
 
                 NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(NetworkAddressChanged);
+                // Under Mono a link going down or up raises only NetworkAvailabilityChanged.
+                NetworkChange.NetworkAvailabilityChanged += delegate { NetworkAddressChanged(null, EventArgs.Empty); };
 
                 while (mServiceStarted)
                 {

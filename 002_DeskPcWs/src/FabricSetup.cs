@@ -36,6 +36,14 @@ namespace DeskPcWs
             get { return mInstance; }
         }
 
+        /// <summary>
+        /// Gets the name of the desk's adapter: the appSetting Adapter.
+        /// </summary>
+        public string AdapterName
+        {
+            get { return mAdapterName; }
+        }
+
         public IPAddress IpAddress { get; set; }
 
         public byte[] MacAddress { get; set; }
