@@ -155,7 +155,7 @@ namespace Draberia.Tests
         [Theory]
         [InlineData("-i")]
         [InlineData("-u")]
-        public void InstallAndUninstall_ReportPlatformAnswerOnStderr(string option)
+        public void InstallAndUninstall_ExitZeroWithNothingOnStderr(string option)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Agent + "\" " + option);
             info.UseShellExecute = false;
