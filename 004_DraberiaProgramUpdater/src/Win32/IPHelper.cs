@@ -147,7 +147,7 @@ namespace Win32
         public static string GetDefaultGateway(string adapterName)
         {
             int index = FindAdapter(adapterName).GetIPProperties().GetIPv4Properties().Index;
-            foreach (ForwardRow route in ReadTable<ForwardRow>(delegate(IntPtr buffer, ref int size) { return GetIpForwardTable(buffer, ref size, false); }))
+            foreach (ForwardRow route in GetRoutes())
             {
                 if (route.Dest == 0 && route.Mask == 0 && route.IfIndex == index)
                 {
@@ -163,7 +163,7 @@ namespace Win32
         public static void SetDefaultGateway(IPAddress gateway, string adapterName)
         {
             int index = FindAdapter(adapterName).GetIPProperties().GetIPv4Properties().Index;
-            ForwardRow[] routes = ReadTable<ForwardRow>(delegate(IntPtr buffer, ref int size) { return GetIpForwardTable(buffer, ref size, false); });
+            ForwardRow[] routes = GetRoutes();
             for (int i = 0; i < routes.Length; i++)
             {
                 if (routes[i].Dest == 0 && routes[i].Mask == 0 && routes[i].IfIndex == index)
@@ -206,6 +206,14 @@ namespace Win32
                 bytes[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
             }
             return new PhysicalAddress(bytes);
+        }
+
+        /// <summary>
+        /// The route table, unsorted.
+        /// </summary>
+        private static ForwardRow[] GetRoutes()
+        {
+            return ReadTable<ForwardRow>(delegate(IntPtr buffer, ref int size) { return GetIpForwardTable(buffer, ref size, false); });
         }
 
         private delegate int TableReader(IntPtr buffer, ref int size);
