@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -72,17 +71,12 @@ namespace Draberia.Tests
         /// </summary>
         private Form1 NewForm1()
         {
-            Settings()["Adapter"] = "lo";
+            Settings["Adapter"] = "lo";
             mForm = new Form1();
             // What ReloadMainView does first: the designer's sample lines go, the console is found.
             DeviceList().Items.Clear();
             Set(mForm, "mConsoleInformation", ConsoleInformation.GetConsoleInformation("lo"));
             return mForm;
-        }
-
-        private static ApplicationSettingsBase Settings()
-        {
-            return (ApplicationSettingsBase)typeof(Form1).Assembly.GetType("Draberia.ProgramUpdater.Properties.Settings").GetProperty("Default", Private).GetValue(null);
         }
 
         private DeviceStandIn StandIn(params string[] addresses)
@@ -519,8 +513,8 @@ namespace Draberia.Tests
             StandIn("127.0.1.254");
             NewForm1();
             Set(mForm, "mSelectedDeviceItem", AddDevice("Switch", "SW5709-R1", "127.0.1.254", "SwitchCore"));
-            Settings()["RouteInfoAddress"] = "127.0.1.254";
-            mCleanup.Add(() => Settings().Reload());
+            Settings["RouteInfoAddress"] = "127.0.1.254";
+            mCleanup.Add(() => Settings.Reload());
 
             Call(mForm, "showRouteInfoToolStripMenuItem_Click");
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -179,8 +178,7 @@ namespace Draberia.Tests
             string tables = Path.Combine(mDir, "tables.txt");
             string previousTables = Environment.GetEnvironmentVariable("DRABERIA_IPHLPAPI_FILE");
             Environment.SetEnvironmentVariable("DRABERIA_IPHLPAPI_FILE", tables);
-            ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(Form1).Assembly.GetType("Draberia.ProgramUpdater.Properties.Settings").GetProperty("Default", Private).GetValue(null);
-            settings["Adapter"] = "lo";
+            FormReflection.Settings["Adapter"] = "lo";
             mDriver.WhenOpen<DefaultGateway>(dialog =>
             {
                 Assert.Equal(IPHelper.GetDefaultGateway("lo"), Control<TextBox>(dialog, "currentGatewayTextBox").Text);

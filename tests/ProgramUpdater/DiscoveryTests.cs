@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -21,9 +20,7 @@ namespace Draberia.Tests
     {
         private static Form1 NewForm(string adapter = "lo")
         {
-            ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(Form1).Assembly
-                .GetType("Draberia.ProgramUpdater.Properties.Settings").GetProperty("Default").GetValue(null);
-            settings["Adapter"] = adapter;
+            Settings["Adapter"] = adapter;
             // base.xml is read from the working folder, which is the exe's folder on a normal start.
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             return new Form1();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -140,11 +139,6 @@ namespace Draberia.Tests
         private static object Invoke(object target, string method, params object[] args)
         {
             return target.GetType().GetMethods(Private).Single(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
-        }
-
-        private static ApplicationSettingsBase Settings
-        {
-            get { return (ApplicationSettingsBase)typeof(Form1).Assembly.GetType("Draberia.ProgramUpdater.Properties.Settings").GetProperty("Default").GetValue(null); }
         }
 
         /// <summary>

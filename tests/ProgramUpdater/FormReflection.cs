@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,6 +13,12 @@ namespace Draberia.Tests
     internal static class FormReflection
     {
         internal const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+        /// <summary>ProgramUpdater's Properties.Settings.Default.</summary>
+        internal static ApplicationSettingsBase Settings
+        {
+            get { return (ApplicationSettingsBase)typeof(Draberia.ProgramUpdater.Form1).Assembly.GetType("Draberia.ProgramUpdater.Properties.Settings").GetProperty("Default").GetValue(null); }
+        }
 
         internal static object Get(object target, string field)
         {
