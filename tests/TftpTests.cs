@@ -41,6 +41,28 @@ namespace Draberia.Tests
             return error;
         }
 
+        // Hands block n of content to the client.
+        private static void Feed(Send send, byte[] content)
+        {
+            send.ReadBlock += (s, e) =>
+            {
+                int offset = (e.BlockNumber - 1) * send.MaxPayloadSize;
+                e.DataLength = Math.Max(0, Math.Min(e.GetData().Length, content.Length - offset));
+                if (e.DataLength > 0)
+                {
+                    Array.Copy(content, offset, e.GetData(), 0, e.DataLength);
+                }
+            };
+        }
+
+        // The next datagram on socket, and who sent it; fails after 5 s.
+        private static byte[] Next(UdpClient socket, out IPEndPoint from)
+        {
+            socket.Client.ReceiveTimeout = 5000;
+            from = new IPEndPoint(IPAddress.Any, 0);
+            return socket.Receive(ref from);
+        }
+
         // Internal packet classes are reached through reflection.
         private static Packet Make(string type, params object[] args)
         {
@@ -63,15 +85,7 @@ namespace Draberia.Tests
                 send.Address = Device;
                 send.Port = TftpPort;
                 send.MaxPayloadSize = 512;
-                send.ReadBlock += (s, e) =>
-                {
-                    int offset = (e.BlockNumber - 1) * send.MaxPayloadSize;
-                    e.DataLength = Math.Max(0, Math.Min(e.GetData().Length, content.Length - offset));
-                    if (e.DataLength > 0)
-                    {
-                        Array.Copy(content, offset, e.GetData(), 0, e.DataLength);
-                    }
-                };
+                Feed(send, content);
 
                 Assert.Null(Run(send, () => send.Start("/app/sent.bin")));
             }
@@ -98,6 +112,57 @@ namespace Draberia.Tests
             }
             Assert.Equal(content, received.ToArray());
             Directory.Delete(root, true);
+        }
+
+        // A server that answers from a transfer port of its own (RFC 1350), played step by step:
+        // the blocks go to that port, and a repeated Ack of block 1 does not pass for block 2's.
+        [Fact]
+        public void Send_ToServersTransferPort_RepeatedAckWaitsForTheBlocksOwn()
+        {
+            byte[] content = Content(1100);
+            IPEndPoint client;
+            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.9.3"), 0)))
+            using (UdpClient transfer = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.9.3"), 0)))
+            using (Send send = new Send { Address = "127.0.9.3", Port = ((IPEndPoint)server.Client.LocalEndPoint).Port, MaxPayloadSize = 512, BlockTimeout = 300 })
+            {
+                Feed(send, content);
+                System.Threading.Tasks.Task<ErrorEventArgs> run = System.Threading.Tasks.Task.Run(() => Run(send, () => send.Start("f.bin")));
+                Assert.Equal(Packet.Type.Write, Packet.Create(Next(server, out client), 512).Opcode);
+                transfer.Send(new byte[] { 0, 4, 0, 0 }, 4, client);
+                // Block 1 is acked twice; the first block 2 is taken as lost and gets no Ack.
+                byte[] blocks = new byte[4];
+                for (int i = 0; i < blocks.Length; i++)
+                {
+                    blocks[i] = Next(transfer, out client)[3];
+                    for (int acks = i == 0 ? 2 : i == 1 ? 0 : 1; acks > 0; acks--)
+                    {
+                        transfer.Send(new byte[] { 0, 4, 0, blocks[i] }, 4, client);
+                    }
+                }
+                Assert.Null(run.Result);
+                Assert.Equal(new byte[] { 1, 2, 2, 3 }, blocks);
+            }
+        }
+
+        [Fact]
+        public void Receive_FromServersTransferPort_AcksGoThere()
+        {
+            IPEndPoint client;
+            MemoryStream received = new MemoryStream();
+            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.9.3"), 0)))
+            using (UdpClient transfer = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.9.3"), 0)))
+            using (Receive receive = new Receive { Address = "127.0.9.3", Port = ((IPEndPoint)server.Client.LocalEndPoint).Port })
+            {
+                receive.WriteBlock += (s, e) => received.Write(e.GetData(), 0, e.GetData().Length);
+                System.Threading.Tasks.Task<ErrorEventArgs> run = System.Threading.Tasks.Task.Run(() => Run(receive, () => receive.Start("f.bin")));
+                Assert.Equal(Packet.Type.Read, Packet.Create(Next(server, out client), 512).Opcode);
+                byte[] first = Make("DataPacket", 1, Content(1468), 1468, 1468).GetRawData();
+                transfer.Send(first, first.Length, client);
+                Assert.Equal(new byte[] { 0, 4, 0, 1 }, Next(transfer, out client));
+                transfer.Send(new byte[] { 0, 3, 0, 2, 7 }, 5, client);
+                Assert.Null(run.Result);
+            }
+            Assert.Equal(1469, received.Length);
         }
 
         [Fact]
@@ -157,10 +222,12 @@ namespace Draberia.Tests
             byte[] payload = { 1, 2, 3 };
             byte[] data = Make("DataPacket", 513, payload, 3, 512).GetRawData();
             byte[] ack = Make("AckPacket", 513).GetRawData();
+            byte[] highAck = Make("AckPacket", 40000).GetRawData();
             byte[] error = Make("ErrorPacket", (short)1, "File not found").GetRawData();
 
             Assert.Equal(new byte[] { 0, 3, 2, 1, 1, 2, 3 }, data);
             Assert.Equal(new byte[] { 0, 4, 2, 1 }, ack);
+            Assert.Equal(new byte[] { 0, 4, 0x9C, 0x40 }, highAck);
             Packet decodedData = Packet.Create(data, 512);
             Assert.Equal(513, Get(decodedData, "BlockNumber"));
             Assert.Equal(payload, (byte[])decodedData.GetType().GetMethod("GetData").Invoke(decodedData, null));

@@ -14,6 +14,7 @@ namespace TFTPClient
         /// <param name="blockNumber">ACK block</param>
         public AckPacket(int blockNumber) : base(Type.Ack)
         {
+            this.blockNumber = blockNumber;
             using (MemoryStream ms = new MemoryStream())
             {
                 WriteHostToNetworkOrder(ms, (short)this.Opcode);

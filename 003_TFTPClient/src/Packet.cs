@@ -154,8 +154,8 @@ namespace TFTPClient
         /// <param name="value">Value</param>
         protected static void WriteHostToNetworkOrder(Stream ms, short value)
         {
-            byte high = (byte)(value / 256);
-            byte low = (byte)(value % 256);
+            byte high = (byte)((ushort)value / 256);
+            byte low = (byte)((ushort)value % 256);
             ms.WriteByte(high);
             ms.WriteByte(low);
         }

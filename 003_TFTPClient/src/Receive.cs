@@ -21,6 +21,12 @@ namespace TFTPClient
         private string remoteFileName;
 
         /// <summary>
+        /// The server's transfer port: it answers the request from a port of its own, and the
+        /// acks go there
+        /// </summary>
+        private int transferPort;
+
+        /// <summary>
         /// Constructor
         /// </summary>
         public Receive()
@@ -59,6 +65,7 @@ namespace TFTPClient
                 Packet readRequest = new RrqPacket(remoteFileName, RequestPacket.TransferMode.Binary, DefaultOptionString(), "filesize=0");
 
                 DebugWriteLine(string.Format("Try Connect {0} {1}", Address, Port));
+                transferPort = Port;
                 this.StartTimer(ConnectionTimeout, this.connectTimeoutDelay);
                 UdpSocket.BeginSend(readRequest.GetRawData(), readRequest.GetRawData().Length, Address, Port, new AsyncCallback(RequestSent), this);
             }
@@ -169,6 +176,7 @@ namespace TFTPClient
                 IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, 0);
 
                 byte[] data = c.UdpSocket.EndReceive(result, ref endPoint);
+                transferPort = endPoint.Port;
 
                 Packet recievedPacket = Packet.Create(data, this.MaxPayloadSize);
                 if (recievedPacket == null)
@@ -377,7 +385,7 @@ namespace TFTPClient
 
             UdpSocket.BeginSend(
                 ack.GetRawData(), ack.GetRawData().Length,
-                Address, Port, new AsyncCallback(AckSent), this);
+                Address, transferPort, new AsyncCallback(AckSent), this);
         }
 
         /// <summary>

@@ -122,7 +122,7 @@ namespace TFTPClient
 
             foreach (ModeLookup lu in ModeStrings)
             {
-                if (lu.modeString == modeString)
+                if (string.Equals(lu.modeString, modeString, StringComparison.OrdinalIgnoreCase))
                 {
                     this.mode = lu.mode;
                     break;

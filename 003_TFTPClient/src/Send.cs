@@ -17,6 +17,9 @@ namespace TFTPClient
         private DataPacket currentDataPacket;
         private String remoteFileName;
         private object tag;
+        // The server's transfer port: it answers the request from a port of its own, and the
+        // blocks go there.
+        private int transferPort;
         #endregion
 
 
@@ -75,6 +78,7 @@ namespace TFTPClient
             // attached.
             WrqPacket wrq = new WrqPacket(remoteFileName, RequestPacket.TransferMode.Binary, new string[] { DefaultOptionString() });
 
+            transferPort = Port;
             // The timer starts before the send so a send that never completes still times out.
             StartTimer(new TimerCallback(ConnectionTimeout), connectTimeoutDelay);
             UdpSocket.BeginSend(wrq.GetRawData(), wrq.GetRawData().Length, Address, Port, new AsyncCallback(ConnectionRequestSent), this);
@@ -110,7 +114,15 @@ namespace TFTPClient
 
             if (state.UdpSocket != null)
             {
-                state.UdpSocket.EndSend(result);
+                try
+                {
+                    state.UdpSocket.EndSend(result);
+                }
+                catch (SocketException sex)
+                {
+                    OnError(Result.Error, sex.Message);
+                    return;
+                }
 
                 // Cancellation is checked between each send and receive step, so a transfer stops
                 // at the next completed I/O.
@@ -164,7 +176,7 @@ namespace TFTPClient
             try
             {
                 // Filled in by EndReceive with the sender's address; the reply source is not
-                // checked against Address and Port.
+                // checked against Address, and its port becomes the transfer port.
                 IPEndPoint incomingEndPoint = new IPEndPoint(IPAddress.Any, 0);
                 byte[] data = state.UdpSocket.EndReceive(result, ref incomingEndPoint);
                 Packet p = Packet.Create(data, MaxPayloadSize);
@@ -207,11 +219,13 @@ namespace TFTPClient
                             return;
                         }
                         ConnectionRetry();
+                        return;
                     }
 
                     // Sized after option negotiation so it matches the agreed payload size.
                     CreateBuffer();
 
+                    transferPort = incomingEndPoint.Port;
                     BlockNumber = 1;
                     // Always at least one block: an exact multiple of the payload size needs a
                     // trailing short block. With TotalBytes 1024 and payload 512 this gives 3, the
@@ -268,7 +282,7 @@ namespace TFTPClient
         {
             DebugWriteLine("SendBlockAgain");
             StartTimer(new TimerCallback(GeneralTimeout), blockTimeoutDelay);
-            UdpSocket.BeginSend(currentDataPacket.GetRawData(), currentDataPacket.GetRawData().Length, Address, Port, new AsyncCallback(BlockSent), this);
+            UdpSocket.BeginSend(currentDataPacket.GetRawData(), currentDataPacket.GetRawData().Length, Address, transferPort, new AsyncCallback(BlockSent), this);
         }
 
         private int OnReadBlock(int blockNumber)
@@ -317,7 +331,16 @@ namespace TFTPClient
 
             Send state = (Send)result.AsyncState;
             state.StopTimer();
-            state.UdpSocket.EndSend(result);
+            try
+            {
+                state.UdpSocket.EndSend(result);
+            }
+            catch (Exception ex)
+            {
+                // A failed send or a closed socket ends the transfer with an error.
+                OnError(Result.Error, ex.Message);
+                return;
+            }
 
             if (StopTransfer)
             {
@@ -390,6 +413,12 @@ namespace TFTPClient
                         OnError(Result.Error, string.Format("Ack not received: {0}", (int)p.Opcode));
                     }
                 }
+                else if (((AckPacket)p).BlockNumber != (BlockNumber & 0xFFFF))
+                {
+                    // A late or repeated Ack of an earlier block: wait on for this block's Ack.
+                    StartTimer(new TimerCallback(BlockTimeoutOccured), blockTimeoutDelay);
+                    UdpSocket.BeginReceive(new AsyncCallback(ReceivePacket), this);
+                }
                 else
                 {
                     // Counted only after the Ack arrives, so a block that is resent is never
@@ -426,6 +455,7 @@ namespace TFTPClient
             catch (NullReferenceException ex)
             {
                 DebugWriteLine(ex.ToString());
+                OnError(Result.Error, ex.Message);
             }
             catch (ObjectDisposedException ex)
             {
