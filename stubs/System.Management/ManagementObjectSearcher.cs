@@ -82,7 +82,7 @@ namespace System.Management
 	/// <summary>
 	/// The objects a query found.
 	/// </summary>
-	public class ManagementObjectCollection : IEnumerable
+	public class ManagementObjectCollection : IEnumerable, IDisposable
 	{
 		private List<ManagementBaseObject> mObjects;
 
@@ -97,6 +97,13 @@ namespace System.Management
 		public IEnumerator GetEnumerator()
 		{
 			return mObjects.GetEnumerator();
+		}
+
+		/// <summary>
+		/// Holds nothing to release.
+		/// </summary>
+		public void Dispose()
+		{
 		}
 	}
 

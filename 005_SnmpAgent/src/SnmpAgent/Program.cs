@@ -65,8 +65,9 @@ namespace SnmpAgent {
 					}
                 }
             } catch (Exception e) {
-                // Errors are only written to stderr. Main still ends with exit code 0.
+                // Errors are written to stderr, and the process ends with exit code 1.
                 Console.Error.WriteLine(e.Message);
+                Environment.ExitCode = 1;
             }
         }
     }

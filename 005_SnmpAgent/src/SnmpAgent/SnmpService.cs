@@ -130,13 +130,16 @@ namespace SnmpAgent {
         protected override void OnStop() {
 	        // Each child of this service process is found through WMI by parent process ID. This
 	        // is how the Java agent started in OnStart is ended.
-	        foreach (ManagementBaseObject jvmManagement in new ManagementObjectSearcher(
+	        using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
 		        "Select * From Win32_Process Where ParentProcessID=" + Process.GetCurrentProcess().Id
-	        ).Get()) {
-		        Process process = Process.GetProcessById(
+	        ))
+	        using (ManagementObjectCollection children = searcher.Get())
+	        foreach (ManagementBaseObject jvmManagement in children) {
+		        using (Process process = Process.GetProcessById(
 			        Convert.ToInt32(jvmManagement["ProcessID"])
-		        );
-		        process.Kill();
+		        )) {
+			        process.Kill();
+		        }
 	        }
             eventLog.WriteEntry(
 		            "Service OnStop complete",
