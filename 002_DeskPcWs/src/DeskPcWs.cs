@@ -328,7 +328,7 @@ namespace DeskPcWs
 
             // Session Id.
             byte[] sessionIdDest = new byte[16];
-            if (receiveBytes.Length > 30)
+            if (receiveBytes.Length > 31)
             {
                 for (int i = 0; i < 16; ++i)
                 {
@@ -382,7 +382,7 @@ namespace DeskPcWs
                 }
 
                 // Session Id.
-                if (receiveBytes.Length > 30)
+                if (receiveBytes.Length > 31)
                 {
                     for (int i = 0; i < 16; ++i)
                     {
@@ -528,12 +528,19 @@ namespace DeskPcWs
 
         private void CallBack(IAsyncResult Result)
         {
+            // The state is the socket the receive was started on, which a network change may have replaced
+            // since. Its Close waits for this callback while holding mlock, so it is told before the lock.
+            MyUdp closing = (MyUdp)Result.AsyncState;
+            if (closing.IsClosing)
+            {
+                closing.CanClose = true;
+            }
             lock (mlock)
             {
                 try
                 {
-                    DeskPcWs parent = (DeskPcWs)Result.AsyncState;
-                    MyUdp socket = parent.mSwitchClient;
+                    DeskPcWs parent = this;
+                    MyUdp socket = (MyUdp)Result.AsyncState;
                     // check wether we're closing.
                     if (!socket.IsClosing)
                     {
@@ -564,7 +571,7 @@ namespace DeskPcWs
 
                             if (socket.Client != null && false == mCreateClients)
                             {
-                                mSwitchClientAsyncResult = socket.BeginReceive(new AsyncCallback(this.CallBack), this);
+                                mSwitchClientAsyncResult = socket.BeginReceive(new AsyncCallback(this.CallBack), socket);
                             }
                         }
                     }
@@ -724,7 +731,7 @@ namespace DeskPcWs
                             FabricSetup.Instance.SetArps();
 
                             mSwitchEnd = new IPEndPoint(FabricSetup.Instance.SwitchAddress, FabricSetup.Instance.SwitchPort);
-                            mSwitchClientAsyncResult = mSwitchClient.BeginReceive(new AsyncCallback(this.CallBack), this);
+                            mSwitchClientAsyncResult = mSwitchClient.BeginReceive(new AsyncCallback(this.CallBack), mSwitchClient);
                             mCreateClients = false;
                         }
 
@@ -740,7 +747,7 @@ namespace DeskPcWs
                                 if (mSwitchClient.Available > DeskPcWs.AutoReceiveStartThreshold)
                                 {
                                     // This is to ensure that data is still being received.
-                                    mSwitchClientAsyncResult = mSwitchClient.BeginReceive(new AsyncCallback(this.CallBack), this);
+                                    mSwitchClientAsyncResult = mSwitchClient.BeginReceive(new AsyncCallback(this.CallBack), mSwitchClient);
                                     LOG("Draberia Service Thread Restarting listener", true);
                                 }
                             }
@@ -755,7 +762,11 @@ namespace DeskPcWs
                                 LOG(ErrorString, EventLogEntryType.Error, EventLogMode.EndPointException);
 
                                 mSwitchEnd = new IPEndPoint(FabricSetup.Instance.SwitchAddress, FabricSetup.Instance.SwitchPort);
-                                mSwitchClientAsyncResult = mSwitchClient.BeginReceive(new AsyncCallback(this.CallBack), this);
+                                // Another receive only when none is pending, so failed sends do not pile them up.
+                                if (mSwitchClientAsyncResult.IsCompleted)
+                                {
+                                    mSwitchClientAsyncResult = mSwitchClient.BeginReceive(new AsyncCallback(this.CallBack), mSwitchClient);
+                                }
                             }
                         }
                     }

@@ -59,6 +59,8 @@ namespace DeskPcWs
         {
             TelnetDebugServer.Instance.WriteLine(string.Format("Rebroadcast Open {0}", LocalEndPoint.Address));
 
+            isClosing = false;
+            canClose = false;
             client = new UdpClient(LocalEndPoint);
 
             rebroadcastClient = new UdpClient();
@@ -74,19 +76,28 @@ namespace DeskPcWs
 
         private void OnReceive(IAsyncResult result)
         {
+            // Close may clear the field while this callback runs.
+            UdpClient receiver = client;
             try
             {
                 if (!isClosing)
                 {
                     IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-                    byte[] buffer = client.EndReceive(result, ref sender);
+                    try
+                    {
+                        byte[] buffer = receiver.EndReceive(result, ref sender);
 
-                    rebroadcastClient.Send(buffer, buffer.Length, RebroadcastRemoteEndPoint1);
-                    rebroadcastClient.Send(buffer, buffer.Length, RebroadcastRemoteEndPoint2);
+                        rebroadcastClient.Send(buffer, buffer.Length, RebroadcastRemoteEndPoint1);
+                        rebroadcastClient.Send(buffer, buffer.Length, RebroadcastRemoteEndPoint2);
+                    }
+                    catch (SocketException ex)
+                    {
+                        // The datagram is dropped; forwarding goes on with the next one.
+                        TelnetDebugServer.Instance.WriteLine(string.Format("Draberia rebroadcast thread exception..{0}", ex));
+                    }
 
-                    // Re-armed only after both sends, so one receive is outstanding at a time;
-                    // after a SocketException it is not re-armed and forwarding stops.
-                    client.BeginReceive(OnReceive, null);
+                    // Re-armed only after both sends, so one receive is outstanding at a time.
+                    receiver.BeginReceive(OnReceive, null);
                 }
                 else
                 {
@@ -96,6 +107,11 @@ namespace DeskPcWs
             catch (SocketException ex)
             {
                 TelnetDebugServer.Instance.WriteLine(string.Format("Draberia rebroadcast thread exception..{0}", ex));
+            }
+            catch (ObjectDisposedException)
+            {
+                // Close closed the socket after the isClosing check above.
+                canClose = true;
             }
         }
 
