@@ -26,6 +26,11 @@ namespace Draberia.ProgramUpdater
 
         public static bool operator ==(ComparableVersion left, ComparableVersion right)
         {
+            // Null equals only null.
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null))
+            {
+                return ReferenceEquals(left, right);
+            }
             return left.Equals(right);
         }
 

@@ -273,7 +273,7 @@ namespace Draberia.ProgramUpdater
 							else
 							{
 								RemoveApplications(item);
-								item.SubItems[5].Text = "Complete";
+								map.Key.SubItems[5].Text = "Complete";
 							}
 							StartNextDeviceDownload();
 						}

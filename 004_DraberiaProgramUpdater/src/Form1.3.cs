@@ -895,6 +895,12 @@
 						{
 							StartInstruction(lInfo);
  						}
+						else
+						{
+							// An error file with text ends the script here, as a failed download.
+							lViewItem.SubItems[5].Text = "Error log not empty";
+							DownloadComplete(lViewItem, false, true);
+						}
  					}
  				}
  				catch (Exception lException)

@@ -29,7 +29,7 @@ namespace Draberia.ProgramUpdater
                 CodeLocation.Instance.UpdateDir = dlg.SelectedPath;
                 currentCodeDirStatusLabel.Text = "Software Location To Use : " + CodeLocation.Instance.UpdateDir;
                 Microsoft.Win32.RegistryKey key;
-                key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@".DEFAULT\Software\Draberia\Custer", true);
+                key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@".DEFAULT\Software\Draberia\Custer");
                 key.SetValue("LastUsedDirectory", CodeLocation.Instance.UpdateDir);
                 key.Close();
             }
@@ -699,7 +699,7 @@ namespace Draberia.ProgramUpdater
                 FileInfo TestFile = new FileInfo(FileBrowser.FileName);
                 string puttyFile = TestFile.FullName;
                 Microsoft.Win32.RegistryKey key;
-                key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@".DEFAULT\Software\Draberia\Custer", true);
+                key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@".DEFAULT\Software\Draberia\Custer");
                 // The full path is stored under the key that LaunchPutty reads.
                 key.SetValue("PuttyLocation", puttyFile);
                 key.Close();

@@ -768,9 +768,9 @@ namespace Draberia.ProgramUpdater
 				filenameNotKnown = true;
 			}
 
-			// With no instructions, one is made for every file in the folder and written back, so
-			// later runs read the saved file.
-			if (download.Instruction.Count == 0)
+			// With no instruction file, one instruction is made for every file in the folder and
+			// written back, so later runs read the saved file. A file that does not parse is kept.
+			if (download.Instruction.Count == 0 && filenameNotKnown == false)
 			{
 				// if there are no download instructions create them for all files in the directory
 				CreateDownloadScript(path, download);

@@ -400,12 +400,13 @@ namespace Draberia.ProgramUpdater
                 {
                     Chr = character;
                     // The (byte) cast keeps only the low 8 bits, so characters above U+00FF are
-                    // not sent as typed.
-                    Info.Buffer[0] = (byte)Chr;
+                    // not sent as typed. Each byte has its own array: Info.Buffer is the receive
+                    // buffer.
+                    byte[] Byte = { (byte)Chr };
                     TelnetDebugServer.Instance.WriteLine(string.Format("Send Char {0}", Chr));
                     if (Info.Socket.Connected == true)
                     {
-                        Info.Socket.BeginSend(Info.Buffer, 0, (int)1, SocketFlags.None, SendData, Info);
+                        Info.Socket.BeginSend(Byte, 0, (int)1, SocketFlags.None, SendData, Info);
                     }
                     // The 10 ms pause runs on the UI thread, so a 50 character command freezes the
                     // window for about half a second.
@@ -414,10 +415,10 @@ namespace Draberia.ProgramUpdater
 
                 TelnetDebugServer.Instance.WriteLine("Send Return");
                 // The line ends with a bare carriage return and no line feed.
-                Info.Buffer[0] = 0x0D;//Return
+                byte[] Return = { 0x0D };//Return
                 if (Info.Socket.Connected == true)
                 {
-                    Info.Socket.BeginSend(Info.Buffer, 0, (int)1, SocketFlags.None, SendData, Info);
+                    Info.Socket.BeginSend(Return, 0, (int)1, SocketFlags.None, SendData, Info);
                 }
             }
             catch (SocketException)
@@ -430,11 +431,12 @@ namespace Draberia.ProgramUpdater
         /// </summary>
         private void OutputText(string Text, TelnetSocketInfo Info)
         {           
-            if (Info.ListView.InvokeRequired)
+            if (InvokeRequired)
             {
                 // Socket callbacks arrive on pool threads. Invoke runs the same method again on
-                // the UI thread and waits for it to finish.
-                Info.ListView.Invoke(mOutputDelegate, Text, Info);
+                // the UI thread and waits for it to finish. The form is asked, not the list: the
+                // list of a tab not yet shown has no handle, and then claims no Invoke is needed.
+                Invoke(mOutputDelegate, Text, Info);
                 return;
             }
             
@@ -484,17 +486,13 @@ namespace Draberia.ProgramUpdater
                 TelnetSocketInfo Info = CurrentPage.Tag as TelnetSocketInfo;
                 if (null != Info)
                 {
-                    if (true == Info.Socket.Connected)
+                    // A session the device has closed, or that never connected, is released too.
+                    if (null != Info.TextWriter)
                     {
-                        if (null != Info.TextWriter)
-                        {
-                            Info.TextWriter.Close();
-                        }
+                        Info.TextWriter.Close();
+                        Info.TextWriter = null;
                     }
-                    if (true == Info.Socket.Connected)
-                    {
-                        Info.Socket.Close();
-                    }
+                    Info.Socket.Close();
                 }
             }
         }
@@ -512,6 +510,11 @@ namespace Draberia.ProgramUpdater
                     {
                         string Filename = Info.Socket.RemoteEndPoint + ".txt";
                         Filename = Filename.Replace(':', '_');
+                        // A capture already running is closed before its file is opened again.
+                        if (null != Info.TextWriter)
+                        {
+                            Info.TextWriter.Close();
+                        }
                         Info.TextWriter = new StreamWriter(Filename);
                     }
                 }                
@@ -534,7 +537,8 @@ namespace Draberia.ProgramUpdater
             foreach (TabPage CurrentPage in tbControl.TabPages)
             {
                 Info = CurrentPage.Tag as TelnetSocketInfo; 
-                if ((null != Info) && (true == Info.Socket.Connected))
+                // Also the capture of a session the device has closed meanwhile.
+                if (null != Info)
                 {
                     if (null != Info.TextWriter)
                     {

@@ -122,6 +122,10 @@ namespace Draberia.ProgramUpdater
            catch (SocketException se)
             {
             }
+            catch (InvalidOperationException)
+            {
+                // The form, and with it the socket, was closed while this receive was pending.
+            }
         }
         private void SendData(IAsyncResult iar)
         {

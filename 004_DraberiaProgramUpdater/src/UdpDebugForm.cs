@@ -111,8 +111,9 @@ namespace Draberia.ProgramUpdater
                 mOutputList.Add(s, l);
                 mEventCounters.Add(s, 0);
 
-                // After the loop, mEndPoint holds the last address. DebugOut_KeyPress sends to it.
+                // The tab's text box keeps its device's endpoint; DebugOut_KeyPress sends to it.
                 mEndPoint = new IPEndPoint(IPAddress.Parse(s), mTargetPort);
+                tb.Tag = mEndPoint;
 
                 mServer.Send(mOutBuffer, mOutBuffer.Length, mEndPoint);
             }
@@ -166,11 +167,20 @@ namespace Draberia.ProgramUpdater
             }
             catch(Win32Exception)
             {
+                // A socket error, such as the reset an unreachable device causes, loses only this
+                // datagram: receiving goes on, unless the form has closed the socket meanwhile.
+                try
+                {
+                    mServer.BeginReceive(new AsyncCallback(CallBack), this);
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
         }
 
         /// <summary>
-        /// The sender's address string must be a key from mAddressList. Invoke blocks the receive
+        /// A datagram from an address not in mAddressList is dropped. Invoke blocks the receive
         /// thread until the row is added on the UI thread.
         /// </summary>
         private void OutputText(String Text, IPEndPoint End)
@@ -179,9 +189,11 @@ namespace Draberia.ProgramUpdater
             {
                 ListViewNF l = mOutputList[End.Address.ToString()];
 
-                if (l.InvokeRequired)
+                // The form is asked, not the list: the list of a tab not yet shown has no handle,
+                // and then claims no Invoke is needed.
+                if (InvokeRequired)
                 {
-                    l.Invoke(mOutputDelegate, Text, End);
+                    Invoke(mOutputDelegate, Text, End);
                 }
                 else
                 {
@@ -206,6 +218,9 @@ namespace Draberia.ProgramUpdater
             catch (ArgumentException)
             {
             }
+            catch (KeyNotFoundException)
+            {
+            }
         }
 
         private void DebugOut_KeyPress(object sender, KeyPressEventArgs e)
@@ -216,7 +231,7 @@ namespace Draberia.ProgramUpdater
             {
                 // Only Enter sends. The box text goes out as ASCII.
                 mOutBuffer = Encoding.ASCII.GetBytes(refTB.Text);
-                mServer.Send(mOutBuffer, mOutBuffer.Length, mEndPoint);
+                mServer.Send(mOutBuffer, mOutBuffer.Length, (IPEndPoint)refTB.Tag);
                 return;
             }
         }

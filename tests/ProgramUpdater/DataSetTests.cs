@@ -139,6 +139,20 @@ namespace Draberia.Tests
         }
 
         [Fact]
+        public void VersionComparedWithNullByOperatorIsNotEqual()
+        {
+            Type type = typeof(DiscoverApplicationVersions).Assembly.GetType("Draberia.ProgramUpdater.ComparableVersion");
+            object version = Activator.CreateInstance(type);
+            type.GetProperty("Value").SetValue(version, "1.2.3");
+            Func<string, object, object, bool> op = (name, left, right) => (bool)type.GetMethod(name).Invoke(null, new[] { left, right });
+
+            Assert.False(op("op_Equality", version, null));
+            Assert.False(op("op_Equality", null, version));
+            Assert.True(op("op_Inequality", version, null));
+            Assert.True(op("op_Equality", null, null));
+        }
+
+        [Fact]
         public void VersionsCompareByNumberOnlyWhenBothAreNumbers()
         {
             DiscoverApplicationVersions discover = Discover(

@@ -231,8 +231,8 @@ namespace Draberia.Tests
         }
 
         /// <summary>
-        /// Makes the File menu's registry key, as a console's installation does; its values and the
-        /// release folder are put back afterwards.
+        /// Takes the File menu's registry key away, as on a PC where it was never made; its values
+        /// and the release folder are put back afterwards.
         /// </summary>
         private void PrepareCusterKey()
         {
@@ -242,6 +242,7 @@ namespace Draberia.Tests
             {
                 old = names.Select(n => key.GetValue(n)).ToArray();
             }
+            Registry.CurrentUser.DeleteSubKeyTree(CusterKey);
             string oldUpdateDir = CodeLocation.Instance.UpdateDir;
             mCleanup.Add(() =>
             {
@@ -344,6 +345,8 @@ namespace Draberia.Tests
             MultiTelnetDebug window = OpenMultiTelnet("127.0.9.1", "127.0.9.2");
             TabPage page = Tabs(window)[0];
 
+            // Starting again while capturing starts the file afresh.
+            Call(window, "startCaptureToolStripMenuItem_Click");
             Call(window, "startCaptureToolStripMenuItem_Click");
             TypeLine(window, page, "status");
             WaitFor(() => Rows(page).Contains("127.0.9.1: status"), "the answer", 10);
@@ -357,6 +360,52 @@ namespace Draberia.Tests
             Assert.Equal(2, captured.Length);
             Assert.EndsWith(" status", captured[0]);
             Assert.EndsWith(" 127.0.9.1: status", captured[1]);
+        }
+
+        // The device ends the session while it is captured, and a line typed then fails on the
+        // socket; stopping the capture, or closing the window, still writes out what was captured.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ACaptureOfASessionTheDeviceEndedIsWrittenOut(bool stopCapture)
+        {
+            Environment.CurrentDirectory = mDir;
+            TcpListener device = new TcpListener(IPAddress.Parse("127.0.9.3"), 0);
+            device.Start();
+            try
+            {
+                MultiTelnetDebug window = new MultiTelnetDebug();
+                int port = ((IPEndPoint)device.LocalEndpoint).Port;
+                window.AddressList = new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("127.0.9.3", port) };
+                window.Show();
+                WaitFor(device.Pending, "the connection", 10);
+                TabPage page = Tabs(window).Single();
+                using (TcpClient session = device.AcceptTcpClient())
+                {
+                    WaitFor(() => ((Socket)Get(page.Tag, "mSocket")).Connected, "the window's side", 10);
+                    Call(window, "startCaptureToolStripMenuItem_Click");
+                    byte[] text = Encoding.ASCII.GetBytes("captured\r\n");
+                    session.GetStream().Write(text, 0, text.Length);
+                    WaitFor(() => Rows(page).Contains("captured"), "the line", 10);
+                }
+                TypeLine(window, page, "gone");
+                WaitFor(() => !((Socket)Get(page.Tag, "mSocket")).Connected, "the failed send", 10);
+
+                if (stopCapture)
+                {
+                    Call(window, "stopCaptureToolStripMenuItem_Click");
+                }
+                else
+                {
+                    window.Close();
+                }
+
+                Assert.EndsWith(" captured", File.ReadAllLines(Path.Combine(mDir, "127.0.9.3_" + port + ".txt"))[0]);
+            }
+            finally
+            {
+                device.Stop();
+            }
         }
 
         [Fact]
@@ -601,7 +650,7 @@ namespace Draberia.Tests
         public void DebugRoutersSkipsAdaptersWithoutTheConsolesHardwareAddress()
         {
             PrepareCusterKey();
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(CusterKey, true))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(CusterKey))
             {
                 key.SetValue("PuttyLocation", DeviceStandIn.RepoFile("stubs/bin/putty"));
             }
@@ -676,27 +725,42 @@ namespace Draberia.Tests
         }
 
         [Fact]
-        public void UdpDebugWindowShowsEachLineOfADatagram()
+        public void UdpDebugWindowShowsEachLineOfADatagramAndSendsATabsLineToItsDevice()
         {
             using (UdpClient device = new UdpClient())
+            using (UdpClient other = new UdpClient())
+            using (UdpClient stranger = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.9.9"), 0)))
             {
-                // The device's own address wins over the window's socket on all addresses.
+                // The devices' own addresses win over the window's socket on all addresses.
                 device.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 device.Client.Bind(new IPEndPoint(IPAddress.Parse("127.0.9.1"), 0));
                 device.Client.ReceiveTimeout = 5000;
+                int port = ((IPEndPoint)device.Client.LocalEndPoint).Port;
+                other.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                other.Client.Bind(new IPEndPoint(IPAddress.Parse("127.0.9.2"), port));
+                other.Client.ReceiveTimeout = 5000;
                 UdpDebugForm window = new UdpDebugForm();
-                window.ConnectPort = ((IPEndPoint)device.Client.LocalEndPoint).Port;
-                window.AddressList = new List<string> { "127.0.9.1" };
+                window.ConnectPort = port;
+                window.AddressList = new List<string> { "127.0.9.1", "127.0.9.2" };
                 window.Show();
 
                 IPEndPoint asker = null;
                 Assert.Equal("?", Encoding.ASCII.GetString(device.Receive(ref asker)));
+                Assert.Equal("?", Encoding.ASCII.GetString(other.Receive(ref asker)));
+                // A datagram from an address the window does not list is dropped.
+                stranger.Send(new byte[] { 33 }, 1, new IPEndPoint(IPAddress.Loopback, port));
                 byte[] answer = Encoding.ASCII.GetBytes("first\r\nsecond\n\r\n  third \r\n");
                 device.Send(answer, answer.Length, asker);
 
-                TabPage page = Tabs(window).Single();
+                TabPage page = Tabs(window)[0];
                 WaitFor(() => Rows(page).Length == 3, "three lines", 10);
                 Assert.Equal(new[] { "first", "second", "third" }, Rows(page));
+
+                // A line entered in the first device's tab goes to that device.
+                TextBox input = (TextBox)page.Controls[1];
+                input.Text = "status";
+                Call(window, "DebugOut_KeyPress", input, new KeyPressEventArgs('\r'));
+                Assert.Equal("status", Encoding.ASCII.GetString(device.Receive(ref asker)));
             }
         }
 

@@ -348,12 +348,15 @@ namespace Draberia.Tests
             Assert.Equal(File.ReadAllBytes(ReleaseFile("dspcore.bin")), File.ReadAllBytes(DeviceFile(Dsp2, "bin/dspcore.bin")));
         }
 
-        [Fact]
-        public void AScriptNamingAMissingFileAbortsThatApplicationOnly()
+        [Theory]
+        [InlineData("<Instruction><Type>TRANSMIT</Type><Source>missing.bin</Source><Destination>missing.bin</Destination></Instruction>",
+            "missing.bin not found", "ABORTED :- Incomplete Download Set")]
+        [InlineData("<Instruction><Type>TRANSMIT</Type", "Is Not Correctly Formatted", "ABORTED :- XmlException")]
+        public void AScriptNamingAMissingFileOrNotParsingAbortsThatApplicationOnlyAndIsKept(string instruction, string message, string aborted)
         {
-            string boot = Release("DS5703-R1/NIOS/DspBoot/1.0.0",
-                "<Instruction><Type>TRANSMIT</Type><Source>dspboot.bin</Source><Destination>dspboot.bin</Destination></Instruction>" +
-                "<Instruction><Type>TRANSMIT</Type><Source>missing.bin</Source><Destination>missing.bin</Destination></Instruction>");
+            string boot = Release("DS5703-R1/NIOS/DspBoot/1.0.0", instruction +
+                "<Instruction><Type>TRANSMIT</Type><Source>dspboot.bin</Source><Destination>dspboot.bin</Destination></Instruction>");
+            string script = File.ReadAllText(Path.Combine(boot, "DownloadInstructions.xml"));
             File.WriteAllText(Path.Combine(boot, "dspboot.bin"), "boot");
             Start();
             Click("selectLatestToolStripButton");
@@ -362,16 +365,39 @@ namespace Draberia.Tests
             Click("applyToolButton");
 
             // Selecting added DspBoot to the second card too. Each card's DspBoot is aborted with a
-            // message naming the file, and nothing of it is sent; DspCore still is.
+            // message naming the file, and nothing of it is sent; DspCore still is. The script stays.
             WaitForReboots(Dsp1, Dsp2);
-            Assert.Equal(2, mMessages.Count(text => text.Contains("missing.bin not found")));
-            Assert.Equal("ABORTED :- Incomplete Download Set", bootLine.Text);
+            Assert.Equal(2, mMessages.Count(text => text.Contains(message)));
+            Assert.Equal(aborted, bootLine.Text);
+            Assert.Equal(script, File.ReadAllText(Path.Combine(boot, "DownloadInstructions.xml")));
             Assert.Same(bootLine, List.Items[DeviceLine(Dsp1).Index + 1]);
             foreach (string dsp in new[] { Dsp1, Dsp2 })
             {
                 Assert.False(File.Exists(DeviceFile(dsp, "dspboot.bin")));
                 Assert.True(File.Exists(DeviceFile(dsp, "bin/dspcore.bin")));
             }
+        }
+
+        [Fact]
+        public void AnErrorLogWithTextFailsTheDownloadBeforeTheRestOfItsScript()
+        {
+            Release("DS5703-R1/NIOS/DspCore/1.10.0",
+                "<Instruction><Type>TRANSMIT</Type><Source>dsp.cfg</Source><Destination>dsp.cfg</Destination></Instruction>" +
+                "<Instruction><Type>RECEIVE LOG</Type><Source>install.err</Source><Destination>install.err</Destination></Instruction>" +
+                "<Instruction><Type>EXECUTE</Type><Destination>install.sh</Destination></Instruction>");
+            File.WriteAllText(DeviceFile(Dsp1, "install.err"), "disk full\n");
+            Start();
+            Click("selectLatestToolStripButton");
+            ListViewItem line = AppLine(Dsp1, "DspCore");
+            bool completed = false;
+            mForm.DownloadingCompleted += delegate { completed = true; };
+
+            Click("applyToolButton");
+
+            // The queue stops there: the second card is not started.
+            WaitFor(() => completed, "the end of the download", 30);
+            Assert.Equal("Error log not empty", line.SubItems[5].Text);
+            Assert.DoesNotContain("EXECUTE", mStandIn.LogText);
         }
 
         [Fact]
@@ -434,6 +460,7 @@ namespace Draberia.Tests
             started();
             WaitFor(() => completed, "the download", 30);
             Assert.Null(AppLine(Pc, "JDeskPanel"));
+            Assert.Equal("Complete", DeviceLine(Pc).SubItems[5].Text);
             Assert.Equal(File.ReadAllBytes(Path.Combine(version, "jdeskpanel.jar")), File.ReadAllBytes("/home/montana/" + mScpName));
             Assert.Equal("desk=1\n", File.ReadAllText("/home/montana/" + mScpName + ".cfg"));
             Assert.DoesNotContain("jdeskpanel", mStandIn.LogText);
