@@ -17,6 +17,7 @@ if [ -z "$DISPLAY" ]; then
     sleep 1
 fi
 RUNNER=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+rm -f /tmp/draberia-tests.xml   # a runner that dies leaves no report, not an old one
 mono "$RUNNER" tests/bin/Debug/net48/Draberia.Tests.dll -parallel none -xml /tmp/draberia-tests.xml "$@" | tee /tmp/draberia-tests.out
 rc=$?
 python3 - <<'PY'
