@@ -20,8 +20,13 @@ namespace Draberia.ProgramUpdater
 
         public override int GetHashCode()
         {
-            char[] data = version.ToCharArray();
-            return data[0];
+            // Equal versions must hash alike: text compares without regard to case, and an unset
+            // or empty version has no first character.
+            if (string.IsNullOrEmpty(version))
+            {
+                return 0;
+            }
+            return char.ToUpperInvariant(version[0]);
         }
 
         public static bool operator ==(ComparableVersion left, ComparableVersion right)
@@ -74,8 +79,9 @@ namespace Draberia.ProgramUpdater
             }
             else
             {
-                // A version that holds a value sorts after one whose value was never set.
-                return 1;
+                // A version that holds a value sorts after one whose value was never set; two unset
+                // versions are equal.
+                return version == null ? 0 : 1;
             }
         }
 
@@ -113,6 +119,10 @@ namespace Draberia.ProgramUpdater
                     {
                         version = value;
                     }
+                    catch (OverflowException)
+                    {
+                        version = value;
+                    }
                 }
                 else if (data.Length == 2)
                 {
@@ -127,6 +137,10 @@ namespace Draberia.ProgramUpdater
                         version = string.Format("{0}.{1}", major, minor);
                     }
                     catch (FormatException)
+                    {
+                        version = value;
+                    }
+                    catch (OverflowException)
                     {
                         version = value;
                     }

@@ -119,7 +119,8 @@ namespace Draberia.ProgramUpdater
 								bySSH = true;
 								success = true;
 								// The TFTP sender built above is not used on this path, so it is
-								// disposed before leaving the switch.
+								// forgotten and disposed before leaving the switch.
+								outstandingSends.Remove(sendFile);
 								sendFile.Dispose();
 								break;
 							}

@@ -571,6 +571,7 @@
             mRetry = diagForm.Retry;
             mTimeout = diagForm.Timeout;
             mHoldOffTime = diagForm.TftpHoldOff;
+            diagForm.Dispose();
         }
 
         private void DeviceListDrawSubItem(object sender, DrawListViewSubItemEventArgs e)
@@ -593,8 +594,10 @@
                         }
                         else
                         {
-                            Brush bgBrush = new SolidBrush(SystemColors.ControlLight);
-                            e.Graphics.FillRectangle(bgBrush, e.Bounds);
+                            using (Brush bgBrush = new SolidBrush(SystemColors.ControlLight))
+                            {
+                                e.Graphics.FillRectangle(bgBrush, e.Bounds);
+                            }
                         }
 
 
@@ -614,8 +617,10 @@
                         else
                         {
                             //And finally draw it.  
-                            Brush barBrush = new SolidBrush(SystemColors.ControlDark);
-                            e.Graphics.FillRectangle(barBrush, progressBarRect);
+                            using (Brush barBrush = new SolidBrush(SystemColors.ControlDark))
+                            {
+                                e.Graphics.FillRectangle(barBrush, progressBarRect);
+                            }
                         }
                     }
                 }

@@ -670,6 +670,8 @@ namespace Draberia.ProgramUpdater
                         if (win32Ex.NativeErrorCode == 5)
                         {
                             string Message = string.Format(win32Ex.Message + ". You do not have permission to print this file.");
+                            MessageBox.Show(Message);
+                            return false;
                         }
                         else
                         {

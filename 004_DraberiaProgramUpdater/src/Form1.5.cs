@@ -394,7 +394,10 @@ namespace Draberia.ProgramUpdater
             return;
           }
 
+          // The semaphore is opened again, and the first handle closed once the second holds it.
+          System.Threading.Semaphore firstHandle = mutex;
           mutex = new System.Threading.Semaphore(1, 1, Application.ProductName);
+          firstHandle.Close();
 
           // Let unhandled exceptions reach the AppDomain handler, which traces them.
           Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);

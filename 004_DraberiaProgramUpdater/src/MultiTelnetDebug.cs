@@ -566,11 +566,11 @@ namespace Draberia.ProgramUpdater
                 {
                     ListViewNF Box = Page.Controls[0] as ListViewNF;
                     TelnetSocketInfo TSInfo = (TelnetSocketInfo)Page.Tag;
-                    // Tabs whose socket is not connected are skipped, so their rows are not saved.
-                    if ((null != TSInfo) && (null != Box) && (true == TSInfo.Socket.Connected))
+                    // Also the rows of a session that has ended; the file is named by the tab's endpoint.
+                    if ((null != TSInfo) && (null != Box))
                     {
                         //Make IP into a name
-                        string Filename = string.Format("{0}_{1}.txt", SaveFileName, TSInfo.Socket.RemoteEndPoint);
+                        string Filename = string.Format("{0}_{1}.txt", SaveFileName, TSInfo.IPEndPoint);
                         Filename = Filename.Replace(':', '_');
                         string Path = string.Format("{0}\\{1}", SaveDir, Filename);
                         using (StreamWriter Stream = new StreamWriter(Path))
@@ -580,9 +580,9 @@ namespace Draberia.ProgramUpdater
                                 string LogText = "";
                                 foreach (ListViewItem.ListViewSubItem subItem in Item.SubItems)
                                 {
-                                    // Columns are joined with no separator. Event 7 at 10:15:02
-                                    // with text "ok" is written as "710:15:02ok".
-                                    LogText += subItem.Text;
+                                    // Columns are joined with a space, as in a capture file. Event 7
+                                    // at 10:15:02 with text "ok" is written as "7 10:15:02 ok".
+                                    LogText += (LogText.Length > 0 ? " " : "") + subItem.Text;
                                 }
                                 Stream.WriteLine(LogText);
                             }

@@ -72,6 +72,7 @@ namespace Draberia.ProgramUpdater
             }
             catch (SocketException se)
             {
+                SetWindowTitle("Error Connecting to " + mTargetIp.ToString());
             }
         }
         /// <summary>
@@ -141,13 +142,13 @@ namespace Draberia.ProgramUpdater
 
         private void DebugOut_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // KeyChar is cut to its low 8 bits. Each keypress sends one byte from the shared
-            // mOutBuffer.
-            mOutBuffer[0] = (byte)e.KeyChar;
+            // KeyChar is cut to its low 8 bits. Each keypress sends its byte from an array of its
+            // own, so a quick next key cannot overwrite one still being sent.
+            byte[] outByte = { (byte)e.KeyChar };
 
             try
             {
-                mTelnetClient.BeginSend(mOutBuffer, 0, 1, SocketFlags.None, new AsyncCallback(SendData), mTelnetClient);
+                mTelnetClient.BeginSend(outByte, 0, 1, SocketFlags.None, new AsyncCallback(SendData), mTelnetClient);
             }
             catch (SocketException se)
             {
@@ -174,6 +175,7 @@ namespace Draberia.ProgramUpdater
              catch (SocketException se)
              {
              }
+            mTelnetClient.Close();
         }
         private void OutputText(string Text)
         {

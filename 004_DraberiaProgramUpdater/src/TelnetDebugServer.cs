@@ -75,8 +75,8 @@ namespace Draberia.ProgramUpdater
                     IPEndPoint ipLocal = new IPEndPoint(Address, Port);
                     mTelnetServer.Bind(ipLocal);
                     mTelnetServer.Listen(10);
-                    // An accept is started only here, never again, so at most one client is
-                    // accepted.
+                    // AcceptConnection starts the next accept, so a later client takes over from
+                    // the one before.
                     mTelnetServer.BeginAccept(new AsyncCallback(this.AcceptConnection), this.mTelnetServer);
                 }
                 catch (SocketException se)
@@ -124,6 +124,7 @@ namespace Draberia.ProgramUpdater
                 // The accepted client socket replaces the listening socket. All later sends and
                 // receives go to this client.
                 mTelnetServer = oldserver.EndAccept(iar);
+                oldserver.BeginAccept(new AsyncCallback(this.AcceptConnection), oldserver);
                 // The first read is capped at 21 bytes.
                 mTelnetServer.BeginReceive(this.mInBuffer, 0, 21, SocketFlags.None, new AsyncCallback(this.ReceiveData), mTelnetServer);
             }
@@ -173,9 +174,9 @@ namespace Draberia.ProgramUpdater
             for (int i = 0; i < numOfCommands; i++)
             {
                 int reply = i*3;
-                // Agrees by flipping WILL to DO and DO to WILL. The switch below then replaces the
-                // verb for Echo with WONT, and for LineMode and WindowSize with DONT. WONT and
-                // DONT are left as received.
+                // Agrees by flipping WILL to DO and DO to WILL. The switch below then refuses Echo,
+                // LineMode and WindowSize instead: DONT to WILL or WONT, WONT to DO or DONT. For
+                // other options WONT and DONT are left as received.
                 if (((int)Commands.WILL) == (int)mInBuffer[reply+1])
                 {
                     mInBuffer[reply+1] = (int)Commands.DO;
@@ -184,16 +185,17 @@ namespace Draberia.ProgramUpdater
                 {
                     mInBuffer[reply+1] = (int)Commands.WILL;
                 }
+                byte refusal = (byte)(((int)Commands.DO) == mInBuffer[reply+1] || ((int)Commands.WONT) == mInBuffer[reply+1] ? Commands.DONT : Commands.WONT);
                 Options insructionByte = (Options)((int)mInBuffer[reply+2]);
                 switch (insructionByte)
                 {
                     case Options.EnivoVaribales:
                         break;
                     case Options.Echo:
-                        mInBuffer[reply+1] = (int)Commands.WONT;
+                        mInBuffer[reply+1] = refusal;
                         break;
                     case Options.LineMode:
-                        mInBuffer[reply+1] = (int)Commands.DONT;
+                        mInBuffer[reply+1] = refusal;
                         break;
                     case Options.RemoteFlowControl:
                         break;
@@ -208,7 +210,7 @@ namespace Draberia.ProgramUpdater
                     case Options.TimingMark:
                         break;
                     case Options.WindowSize:
-                        mInBuffer[reply+1] = (int)Commands.DONT;
+                        mInBuffer[reply+1] = refusal;
                         break;
                     default:
                         break;
@@ -216,9 +218,11 @@ namespace Draberia.ProgramUpdater
             }
             try
             {
-                // The reply is built in place in mInBuffer and sent from it. The next receive also
-                // fills mInBuffer.
-                mTelnetServer.BeginSend(this.mInBuffer, 0, CommandSize, SocketFlags.None, new AsyncCallback(this.SendData), mTelnetServer);
+                // The reply is built in place in mInBuffer and sent from a copy, since the next
+                // receive fills mInBuffer again.
+                byte[] replyBytes = new byte[CommandSize];
+                Array.Copy(this.mInBuffer, replyBytes, CommandSize);
+                mTelnetServer.BeginSend(replyBytes, 0, CommandSize, SocketFlags.None, new AsyncCallback(this.SendData), mTelnetServer);
             }
             catch (SocketException se)
             {

@@ -231,6 +231,7 @@ namespace Draberia.ProgramUpdater
             {
                 // Only Enter sends. The box text goes out as ASCII.
                 mOutBuffer = Encoding.ASCII.GetBytes(refTB.Text);
+                mHistory.AddItem(refTB.Text);
                 mServer.Send(mOutBuffer, mOutBuffer.Length, (IPEndPoint)refTB.Tag);
                 return;
             }

@@ -271,7 +271,7 @@ namespace Draberia.Tests
             RichTextBox output = (RichTextBox)Get(form, "DebugOut");
             WaitFor(() => output.Text.Contains("127.0.9.1 device stand-in, telnet port 23"), "the banner", 10);
 
-            // Typed at a typist's pace: each key is sent from the same one-byte buffer.
+            // Typed at a typist's pace, a key at a time.
             foreach (char key in "version\r")
             {
                 Call(form, "DebugOut_KeyPress", output, new KeyPressEventArgs(key));
@@ -418,7 +418,7 @@ namespace Draberia.Tests
 
             Call(window, "saveCurrentAsToolStripMenuItem_Click");
 
-            // Columns are joined without a separator: event number, time, output.
+            // A line per row: event number, time, output.
             foreach (string card in new[] { "127.0.9.1", "127.0.9.2" })
             {
                 string[] saved = File.ReadAllLines(Path.Combine(mDir, "cards.txt_" + card + "_23.txt"));
@@ -716,8 +716,8 @@ namespace Draberia.Tests
                     read += client.GetStream().Read(reply, read, reply.Length - read);
                 }
 
-                // IAC WONT Echo, IAC DONT LineMode, IAC DONT WindowSize, IAC WILL SuppressGoAhead, IAC DO TerminalType
-                Assert.Equal(new byte[] { 255, 252, 1, 255, 254, 34, 255, 254, 31, 255, 251, 3, 255, 253, 24 }, reply);
+                // IAC DONT Echo, IAC WONT LineMode, IAC DONT WindowSize, IAC WILL SuppressGoAhead, IAC DO TerminalType
+                Assert.Equal(new byte[] { 255, 254, 1, 255, 252, 34, 255, 254, 31, 255, 251, 3, 255, 253, 24 }, reply);
                 byte[] welcome = new byte[64];
                 int length = client.GetStream().Read(welcome, 0, welcome.Length);
                 Assert.StartsWith("Welcome to the custard telnet interface", Encoding.ASCII.GetString(welcome, 0, length));

@@ -125,7 +125,8 @@ namespace Draberia.ProgramUpdater.Diagnostics
             catch (FormatException ex)
             {
                 MessageBox.Show(ex.Message);
-                ipAddressTextBox.Focus();
+                // Keeps the focus in the box; Focus may not be called while validating.
+                e.Cancel = true;
             }
         }
 
