@@ -696,7 +696,7 @@ namespace Draberia.Tests
         }
 
         [Fact]
-        public void TelnetDebugServerRefusesEchoLineModeAndWindowSizeAndAgreesToTheRest()
+        public void TelnetDebugServerRefusesEchoLineModeAndWindowSizeAgreesToTheRestAndStopsWhenTheClientGoes()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -722,6 +722,16 @@ namespace Draberia.Tests
                 int length = client.GetStream().Read(welcome, 0, welcome.Length);
                 Assert.StartsWith("Welcome to the custard telnet interface", Encoding.ASCII.GetString(welcome, 0, length));
             }
+
+            // The client has gone: the server reads no more and welcomes nobody again.
+            System.Diagnostics.DebugConsole.Instance.Init(true, true);
+            Func<int> welcomes = () => DebugConsoleLines().Count(line => line.StartsWith("Welcome to the custard"));
+            DateTime settled = DateTime.Now.AddMilliseconds(500);
+            WaitFor(() => DateTime.Now > settled, "a pause", 10);
+            int count = welcomes();
+            settled = DateTime.Now.AddMilliseconds(500);
+            WaitFor(() => DateTime.Now > settled, "a pause", 10);
+            Assert.Equal(count, welcomes());
         }
 
         [Fact]
