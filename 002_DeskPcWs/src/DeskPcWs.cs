@@ -530,17 +530,16 @@ namespace DeskPcWs
         {
             // The state is the socket the receive was started on, which a network change may have replaced
             // since. Its Close waits for this callback while holding mlock, so it is told before the lock.
-            MyUdp closing = (MyUdp)Result.AsyncState;
-            if (closing.IsClosing)
+            MyUdp socket = (MyUdp)Result.AsyncState;
+            if (socket.IsClosing)
             {
-                closing.CanClose = true;
+                socket.CanClose = true;
             }
             lock (mlock)
             {
                 try
                 {
                     DeskPcWs parent = this;
-                    MyUdp socket = (MyUdp)Result.AsyncState;
                     // check wether we're closing.
                     if (!socket.IsClosing)
                     {
