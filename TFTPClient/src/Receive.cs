@@ -178,26 +178,26 @@ namespace TFTPClient
                 byte[] data = c.UdpSocket.EndReceive(result, ref endPoint);
                 transferPort = endPoint.Port;
 
-                Packet recievedPacket = Packet.Create(data, this.MaxPayloadSize);
-                if (recievedPacket == null)
+                Packet receivedPacket = Packet.Create(data, this.MaxPayloadSize);
+                if (receivedPacket == null)
                 {
                     OnError(Result.Error, "Unknown packet");
                     return;
                 }
 
-				if(recievedPacket.Opcode == Packet.Type.Data)
+				if(receivedPacket.Opcode == Packet.Type.Data)
 				{
 					// first block arrived without an option ack
-					ProcessData(recievedPacket);
+					ProcessData(receivedPacket);
 				}
-				else if(recievedPacket.Opcode == Packet.Type.OAck)
+				else if(receivedPacket.Opcode == Packet.Type.OAck)
 				{
-					DecodeOptions(recievedPacket);
+					DecodeOptions(receivedPacket);
 					SendAck(0);
 				}
-				else if (recievedPacket.Opcode == Packet.Type.Error)
+				else if (receivedPacket.Opcode == Packet.Type.Error)
 				{
-					ErrorPacket epacket = recievedPacket as ErrorPacket;
+					ErrorPacket epacket = receivedPacket as ErrorPacket;
 					OnError(Result.ConnectFailed, epacket.ErrorString);
 				}
 				else
@@ -306,9 +306,9 @@ namespace TFTPClient
 
                 byte[] data = c.UdpSocket.EndReceive(result, ref endPoint);
 
-                Packet recievedPacket = Packet.Create(data, MaxPayloadSize);
+                Packet receivedPacket = Packet.Create(data, MaxPayloadSize);
 
-                ProcessData(recievedPacket);
+                ProcessData(receivedPacket);
             }
             catch(Exception e)
             {
