@@ -86,35 +86,34 @@ namespace SnmpAgent {
 	        };
 	
 	        // Not disposed: Mono closes the redirected streams on Dispose, ending the agent with a broken pipe.
-	        Process process = Process.Start(startInfo); {
-		        process.OutputDataReceived += (sendingProcess, line) => {
-			        // A null Data marks the end of the stream. Empty lines are dropped as well.
-			        if (line.Data != null && line.Data.Length > 0) {
-				        eventLog.WriteEntry(
-					        line.Data,
-					        EventLogEntryType.Information,
-					        100
-				        );
-			        }
-		        };
-		
-		        // stderr lines are logged as Information too, told apart from stdout only by event
-		        // ID 200 against 100.
-		        process.ErrorDataReceived += (sendingProcess, line) => {
-			        if (line.Data != null && line.Data.Length > 0) {
-				        eventLog.WriteEntry(
-					        line.Data,
-					        EventLogEntryType.Information,
-					        200
-				        );
-			        }
-		        };
+	        Process process = Process.Start(startInfo);
+	        process.OutputDataReceived += (sendingProcess, line) => {
+		        // A null Data marks the end of the stream. Empty lines are dropped as well.
+		        if (line.Data != null && line.Data.Length > 0) {
+			        eventLog.WriteEntry(
+				        line.Data,
+				        EventLogEntryType.Information,
+				        100
+			        );
+		        }
+	        };
+	
+	        // stderr lines are logged as Information too, told apart from stdout only by event
+	        // ID 200 against 100.
+	        process.ErrorDataReceived += (sendingProcess, line) => {
+		        if (line.Data != null && line.Data.Length > 0) {
+			        eventLog.WriteEntry(
+				        line.Data,
+				        EventLogEntryType.Information,
+				        200
+			        );
+		        }
+	        };
 
-		        // Asynchronous reading starts only after both handlers are attached, so no line
-		        // reaches an unsubscribed event.
-		        process.BeginOutputReadLine();
-		        process.BeginErrorReadLine();
-	        }
+	        // Asynchronous reading starts only after both handlers are attached, so no line
+	        // reaches an unsubscribed event.
+	        process.BeginOutputReadLine();
+	        process.BeginErrorReadLine();
 	
 	        eventLog.WriteEntry(
 			        "Service OnStart complete",
