@@ -35,7 +35,7 @@ namespace DeskPcWs
 
         #endregion Enums
 
-        private static bool mReconfiguePC = false;
+        private static bool mReconfigurePC = false;
         private static bool mDestroyClients = false;
         private static bool mCreateClients = true;
         private static object mlock;
@@ -351,7 +351,7 @@ namespace DeskPcWs
 
                 FabricSetup.Instance.Route = route;
                 FabricSetup.Instance.SetArps();
-                mReconfiguePC = true;
+                mReconfigurePC = true;
                 mCreateClients = true;
 
                 if (mPriTimeEndPoint == null)
@@ -647,7 +647,7 @@ namespace DeskPcWs
                                 else if (i.OperationalStatus == OperationalStatus.Up)
                                 {
                                     DeskPcWs.mCreateClients = true;
-                                    DeskPcWs.mReconfiguePC = true;
+                                    DeskPcWs.mReconfigurePC = true;
                                     mResendCount = RESEND_MCS_LIMIT;
                                 }
                             }
@@ -710,11 +710,11 @@ namespace DeskPcWs
 
                     lock (mlock)
                     {
-                        if (mReconfiguePC == true)
+                        if (mReconfigurePC == true)
                         {
                             LOG("From ReconfigurePc clients SetArps", true);
                             FabricSetup.Instance.ReconfigurePc();
-                            mReconfiguePC = false;
+                            mReconfigurePC = false;
                         }
 
                         if (mDestroyClients == true)
