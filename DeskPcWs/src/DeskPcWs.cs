@@ -466,16 +466,16 @@ namespace DeskPcWs
                         System.Threading.Thread.Sleep(100);
                     }
 
-                    string ss = "Error Sending to JAVA";
+                    string message = "Error Sending to JAVA";
                     string SessionId = BitConverter.ToString(mSessionId);
 
                     if (64 == size)
                     {
-                        ss = String.Format("Send MCS Info [{0} Bytes] to Java [at {1}] McsAddress {2} SessionId {3}", size, mJavaClient.Client, tempMcsAddress, SessionId);
+                        message = String.Format("Send MCS Info [{0} Bytes] to Java [at {1}] McsAddress {2} SessionId {3}", size, mJavaClient.Client, tempMcsAddress, SessionId);
                     }
 
-                    TelnetDebugServer.Instance.WriteLine(ss);
-                    LOG(ss, true);
+                    TelnetDebugServer.Instance.WriteLine(message);
+                    LOG(message, true);
                 }
             }
         }
