@@ -539,39 +539,35 @@ namespace DeskPcWs
             {
                 try
                 {
-                    DeskPcWs parent = this;
                     // check wether we're closing.
                     if (!socket.IsClosing)
                     {
-                        if (null != socket)
+                        IPEndPoint remoteEndPoint = mRecEndPoint;
+                        byte[] receiveBytes = socket.EndReceive(Result, ref remoteEndPoint);
+                        SwitchFabricMessages opCode = (SwitchFabricMessages)receiveBytes[0];
+
+                        switch (opCode)
                         {
-                            IPEndPoint rrr = parent.mRecEndPoint;
-                            byte[] receiveBytes = socket.EndReceive(Result, ref rrr);
-                            SwitchFabricMessages opCode = (SwitchFabricMessages)receiveBytes[0];
+                            case SwitchFabricMessages.GO:
+                            case SwitchFabricMessages.ROUTER_FIRST_GO:
+                                TelnetDebugServer.Instance.WriteLine("Process GO Message");
+                                ProcessGo(receiveBytes);
+                                break;
+                            case SwitchFabricMessages.PanelGo:
+                                TelnetDebugServer.Instance.WriteLine("Process PanelGoMessage");
+                                ProcessPanelGo(receiveBytes);
+                                break;
+                            case SwitchFabricMessages.McsRequestMessage:
+                                TelnetDebugServer.Instance.WriteLine("Process McsRequestMessage");
+                                McsRequest();
+                                break;
+                            default:
+                                break;
+                        }
 
-                            switch (opCode)
-                            {
-                                case SwitchFabricMessages.GO:
-                                case SwitchFabricMessages.ROUTER_FIRST_GO:
-                                    TelnetDebugServer.Instance.WriteLine("Process GO Message");
-                                    ProcessGo(receiveBytes);
-                                    break;
-                                case SwitchFabricMessages.PanelGo:
-                                    TelnetDebugServer.Instance.WriteLine("Process PanelGoMessage");
-                                    ProcessPanelGo(receiveBytes);
-                                    break;
-                                case SwitchFabricMessages.McsRequestMessage:
-                                    TelnetDebugServer.Instance.WriteLine("Process McsRequestMessage");
-                                    McsRequest();
-                                    break;
-                                default:
-                                    break;
-                            }
-
-                            if (socket.Client != null && false == mCreateClients)
-                            {
-                                mSwitchClientAsyncResult = socket.BeginReceive(new AsyncCallback(this.CallBack), socket);
-                            }
+                        if (socket.Client != null && false == mCreateClients)
+                        {
+                            mSwitchClientAsyncResult = socket.BeginReceive(new AsyncCallback(this.CallBack), socket);
                         }
                     }
                     else
