@@ -842,8 +842,7 @@ namespace DeskPcWs
         /// </param>
         public MyUdp(IPAddress BindAddress, int Port)
         {
-            IPEndPoint temp = new IPEndPoint(BindAddress, Port);
-            this.Client.Bind(temp);
+            this.Client.Bind(new IPEndPoint(BindAddress, Port));
         }
 
         #endregion Public Constructors
@@ -908,8 +907,7 @@ namespace DeskPcWs
             {
                 SYSTEMTIME st;
                 GetLocalTime(out st);
-                DateTime now = new DateTime(st.mYear, st.mMonth, st.mDay, st.mHour, st.mMinute, st.mSecond, st.mMilliseconds);
-                return now;
+                return new DateTime(st.mYear, st.mMonth, st.mDay, st.mHour, st.mMinute, st.mSecond, st.mMilliseconds);
             }
         }
 
