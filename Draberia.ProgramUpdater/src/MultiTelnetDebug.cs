@@ -356,12 +356,12 @@ namespace Draberia.ProgramUpdater
                 if (Keys.Up == e.KeyData)
                 {
                     Console.WriteLine("Previous");
-                    Tb.Text = (string)mHistory.GetPrevious();
+                    Tb.Text = mHistory.GetPrevious();
                 }
                 else if (Keys.Down == e.KeyData)
                 {
                     Console.WriteLine("Next");
-                    Tb.Text = (string)mHistory.GetNext();
+                    Tb.Text = mHistory.GetNext();
                     Console.WriteLine(Text);
                 }
             }
@@ -376,7 +376,7 @@ namespace Draberia.ProgramUpdater
                 if (null != Info)
                 {
                     // 0x0D is the character delivered when Enter is pressed.
-                    if (0x00D == e.KeyChar)
+                    if (0x0D == e.KeyChar)
                     {
                         // The typed command is echoed locally first, so it gets its own event
                         // number and appears in any capture file.
@@ -395,18 +395,16 @@ namespace Draberia.ProgramUpdater
             try
             {
                 TelnetDebugServer.Instance.WriteLine("SendTextLine");
-                char Chr;
-                foreach (char character in Command)
+                foreach (char Chr in Command)
                 {
-                    Chr = character;
                     // The (byte) cast keeps only the low 8 bits, so characters above U+00FF are
                     // not sent as typed. Each byte has its own array: Info.Buffer is the receive
                     // buffer.
-                    byte[] Byte = { (byte)Chr };
+                    byte[] CharByte = { (byte)Chr };
                     TelnetDebugServer.Instance.WriteLine(string.Format("Send Char {0}", Chr));
                     if (Info.Socket.Connected == true)
                     {
-                        Info.Socket.BeginSend(Byte, 0, (int)1, SocketFlags.None, SendData, Info);
+                        Info.Socket.BeginSend(CharByte, 0, 1, SocketFlags.None, SendData, Info);
                     }
                     // The 10 ms pause runs on the UI thread, so a 50 character command freezes the
                     // window for about half a second.
@@ -418,7 +416,7 @@ namespace Draberia.ProgramUpdater
                 byte[] Return = { 0x0D };//Return
                 if (Info.Socket.Connected == true)
                 {
-                    Info.Socket.BeginSend(Return, 0, (int)1, SocketFlags.None, SendData, Info);
+                    Info.Socket.BeginSend(Return, 0, 1, SocketFlags.None, SendData, Info);
                 }
             }
             catch (SocketException)
@@ -486,7 +484,7 @@ namespace Draberia.ProgramUpdater
                 TelnetSocketInfo Info = CurrentPage.Tag as TelnetSocketInfo;
                 if (null != Info)
                 {
-                    // A session the device has closed, or that never connected, is released too.
+                    // Every tab is released, whether its session is connected or not.
                     if (null != Info.TextWriter)
                     {
                         Info.TextWriter.Close();
@@ -537,7 +535,7 @@ namespace Draberia.ProgramUpdater
             foreach (TabPage CurrentPage in tbControl.TabPages)
             {
                 Info = CurrentPage.Tag as TelnetSocketInfo; 
-                // Also the capture of a session the device has closed meanwhile.
+                // Every tab's capture is closed, whether its session is connected or not.
                 if (null != Info)
                 {
                     if (null != Info.TextWriter)
@@ -566,7 +564,7 @@ namespace Draberia.ProgramUpdater
                 {
                     ListViewNF Box = Page.Controls[0] as ListViewNF;
                     TelnetSocketInfo TSInfo = (TelnetSocketInfo)Page.Tag;
-                    // Also the rows of a session that has ended; the file is named by the tab's endpoint.
+                    // Every tab's rows are saved, connected or not; the file is named by the tab's endpoint.
                     if ((null != TSInfo) && (null != Box))
                     {
                         //Make IP into a name
