@@ -134,7 +134,7 @@ namespace Draberia.ProgramUpdater
             set { mAddressList = value; }
         }
         private List<KeyValuePair<string, int>> mAddressList;
-        private byte[] mConnectionInstrctions = new byte[21];
+        private byte[] mConnectionInstructions = new byte[21];
         private Size mOldSize;
         private delegate void OutputDelegate(string Output, TelnetSocketInfo Info);
         private bool mOutputToListView;
@@ -171,38 +171,38 @@ namespace Draberia.ProgramUpdater
                                             '\u2006', '\u2007', '\u2008', '\u2009', '\u200A', '\u200B', '\u3000', '\uFEFF'
                                         };
             InitializeComponent();
-            mConnectionInstrctions[0] = 0xFF;
-            mConnectionInstrctions[1] = 0xFB;
-            mConnectionInstrctions[2] = 0x1F;
+            mConnectionInstructions[0] = 0xFF;
+            mConnectionInstructions[1] = 0xFB;
+            mConnectionInstructions[2] = 0x1F;
 
 
-            mConnectionInstrctions[3] = 0xFF;
-            mConnectionInstrctions[4] = 0xFB;
-            mConnectionInstrctions[5] = 0x20;
+            mConnectionInstructions[3] = 0xFF;
+            mConnectionInstructions[4] = 0xFB;
+            mConnectionInstructions[5] = 0x20;
 
 
-            mConnectionInstrctions[6] = 0xFF;
-            mConnectionInstrctions[7] = 0xFB;
-            mConnectionInstrctions[8] = 0x18;
+            mConnectionInstructions[6] = 0xFF;
+            mConnectionInstructions[7] = 0xFB;
+            mConnectionInstructions[8] = 0x18;
 
 
-            mConnectionInstrctions[9] = 0xFF;
-            mConnectionInstrctions[10] = 0xFB;
-            mConnectionInstrctions[11] = 0x27;
+            mConnectionInstructions[9] = 0xFF;
+            mConnectionInstructions[10] = 0xFB;
+            mConnectionInstructions[11] = 0x27;
 
 
-            mConnectionInstrctions[12] = 0xFF;
-            mConnectionInstrctions[13] = 0xFD;
-            mConnectionInstrctions[14] = 0x01;
+            mConnectionInstructions[12] = 0xFF;
+            mConnectionInstructions[13] = 0xFD;
+            mConnectionInstructions[14] = 0x01;
 
 
-            mConnectionInstrctions[15] = 0xFF;
-            mConnectionInstrctions[16] = 0xFB;
-            mConnectionInstrctions[17] = 0x03;
+            mConnectionInstructions[15] = 0xFF;
+            mConnectionInstructions[16] = 0xFB;
+            mConnectionInstructions[17] = 0x03;
 
-            mConnectionInstrctions[18] = 0xFF;
-            mConnectionInstrctions[19] = 0xFD;
-            mConnectionInstrctions[20] = 0x03;
+            mConnectionInstructions[18] = 0xFF;
+            mConnectionInstructions[19] = 0xFD;
+            mConnectionInstructions[20] = 0x03;
 
 
             
@@ -281,9 +281,9 @@ namespace Draberia.ProgramUpdater
                 // EndConnect throws if the connection failed. The exception is swallowed, so that
                 // tab stays empty and Socket.Connected stays false.
                 Info.Socket.EndConnect(iar);
-                // The count 21 must match the length of mConnectionInstrctions. The block is sent
+                // The count 21 must match the length of mConnectionInstructions. The block is sent
                 // once, just before the first read.
-                Info.Socket.BeginSend(mConnectionInstrctions, 0, 21, SocketFlags.None, SendData, Info);
+                Info.Socket.BeginSend(mConnectionInstructions, 0, 21, SocketFlags.None, SendData, Info);
                 Info.Socket.BeginReceive(Info.Buffer, 0, 1024, SocketFlags.None, ReceiveData, Info);
             }
             catch (SocketException)

@@ -21,7 +21,7 @@ namespace Draberia.ProgramUpdater
         private Socket mTelnetClient = null;
         private byte[] mInBuffer = new byte[1024];
         private byte[] mOutBuffer = new byte[1024];
-        private byte[] mConnectionInstrctions = new byte[21];
+        private byte[] mConnectionInstructions = new byte[21];
         private Size mOldSize = new Size();
         
         private delegate void OutputDelegate(string Output);
@@ -34,27 +34,27 @@ namespace Draberia.ProgramUpdater
             mTargetIp = IPAddress.Parse("203.0.113.0");//Dummy default
             mTargetPort = 23; //Default
             // The 21 bytes that Connected sends to the device right after connecting.
-            mConnectionInstrctions[0] = 255;
-            mConnectionInstrctions[1] = 251;
-            mConnectionInstrctions[2] = 31;
-            mConnectionInstrctions[3] = 255;
-            mConnectionInstrctions[4] = 251;
-            mConnectionInstrctions[5] = 32;
-            mConnectionInstrctions[6] = 255;
-            mConnectionInstrctions[7] = 251;
-            mConnectionInstrctions[8] = 24;
-            mConnectionInstrctions[9] = 255;
-            mConnectionInstrctions[10] = 251;
-            mConnectionInstrctions[11] = 39;
-            mConnectionInstrctions[12] = 255;
-            mConnectionInstrctions[13] = 253;
-            mConnectionInstrctions[14] = 1;
-            mConnectionInstrctions[15] = 255;
-            mConnectionInstrctions[16] = 251;
-            mConnectionInstrctions[17] = 3;
-            mConnectionInstrctions[18] = 255;
-            mConnectionInstrctions[19] = 253;
-            mConnectionInstrctions[20] = 3;
+            mConnectionInstructions[0] = 255;
+            mConnectionInstructions[1] = 251;
+            mConnectionInstructions[2] = 31;
+            mConnectionInstructions[3] = 255;
+            mConnectionInstructions[4] = 251;
+            mConnectionInstructions[5] = 32;
+            mConnectionInstructions[6] = 255;
+            mConnectionInstructions[7] = 251;
+            mConnectionInstructions[8] = 24;
+            mConnectionInstructions[9] = 255;
+            mConnectionInstructions[10] = 251;
+            mConnectionInstructions[11] = 39;
+            mConnectionInstructions[12] = 255;
+            mConnectionInstructions[13] = 253;
+            mConnectionInstructions[14] = 1;
+            mConnectionInstructions[15] = 255;
+            mConnectionInstructions[16] = 251;
+            mConnectionInstructions[17] = 3;
+            mConnectionInstructions[18] = 255;
+            mConnectionInstructions[19] = 253;
+            mConnectionInstructions[20] = 3;
 
             mOutputDelegate = new OutputDelegate(OutputText);
             mTitleDelegate = new OutputDelegate(SetWindowTitle);
@@ -86,9 +86,9 @@ namespace Draberia.ProgramUpdater
             {
                 mTelnetClient.EndConnect(iar);
                 SetWindowTitle("Connected to " + mTargetIp.ToString());
-                // The 21 must match the length of mConnectionInstrctions. These bytes are sent
+                // The 21 must match the length of mConnectionInstructions. These bytes are sent
                 // before the first receive is started.
-                mTelnetClient.BeginSend(this.mConnectionInstrctions, 0, 21, SocketFlags.None, new AsyncCallback(SendData), mTelnetClient);
+                mTelnetClient.BeginSend(this.mConnectionInstructions, 0, 21, SocketFlags.None, new AsyncCallback(SendData), mTelnetClient);
                 mTelnetClient.BeginReceive(this.mInBuffer, 0, 1024, SocketFlags.None, new AsyncCallback(ReceiveData), mTelnetClient);
             }
             catch (SocketException se)
