@@ -63,7 +63,6 @@ namespace Draberia.ProgramUpdater
         {
             mOldSize = this.Size;
             mTelnetClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            IPEndPoint remoteEndPoint = new IPEndPoint(this.mTargetIp, mTargetPort);
             try
             {
                 // Connecting is asynchronous. A failure to connect shows up in the window title
