@@ -120,11 +120,11 @@ namespace Draberia.ProgramUpdater
 
             try
             {
-                Socket oldserver = (Socket)iar.AsyncState;
+                Socket listener = (Socket)iar.AsyncState;
                 // The accepted client socket replaces the listening socket. All later sends and
                 // receives go to this client.
-                mTelnetServer = oldserver.EndAccept(iar);
-                oldserver.BeginAccept(new AsyncCallback(this.AcceptConnection), oldserver);
+                mTelnetServer = listener.EndAccept(iar);
+                listener.BeginAccept(new AsyncCallback(this.AcceptConnection), listener);
                 // The first read is capped at 21 bytes.
                 mTelnetServer.BeginReceive(this.mInBuffer, 0, 21, SocketFlags.None, new AsyncCallback(this.ReceiveData), mTelnetServer);
             }
@@ -177,17 +177,17 @@ namespace Draberia.ProgramUpdater
                 // Agrees by flipping WILL to DO and DO to WILL. The switch below then refuses Echo,
                 // LineMode and WindowSize instead: DONT to WILL or WONT, WONT to DO or DONT. For
                 // other options WONT and DONT are left as received.
-                if (((int)Commands.WILL) == (int)mInBuffer[reply+1])
+                if (((int)Commands.WILL) == mInBuffer[reply+1])
                 {
                     mInBuffer[reply+1] = (int)Commands.DO;
                 }
-                else if (((int)Commands.DO) == (int)mInBuffer[reply+1])
+                else if (((int)Commands.DO) == mInBuffer[reply+1])
                 {
                     mInBuffer[reply+1] = (int)Commands.WILL;
                 }
                 byte refusal = (byte)(((int)Commands.DO) == mInBuffer[reply+1] || ((int)Commands.WONT) == mInBuffer[reply+1] ? Commands.DONT : Commands.WONT);
-                Options insructionByte = (Options)((int)mInBuffer[reply+2]);
-                switch (insructionByte)
+                Options option = (Options)mInBuffer[reply+2];
+                switch (option)
                 {
                     case Options.EnivoVaribales:
                         break;
@@ -233,7 +233,7 @@ namespace Draberia.ProgramUpdater
             try
             {
                 Socket remote = (Socket)iar.AsyncState;
-                int sent = remote.EndSend(iar);
+                remote.EndSend(iar);
             }
            catch (SocketException se)
             {
