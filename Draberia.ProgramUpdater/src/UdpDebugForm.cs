@@ -69,12 +69,11 @@ namespace Draberia.ProgramUpdater
 
         private void UdpDebugForm_Load(object sender, EventArgs e)
         {
-            String Start = "?";
             // Binds on all interfaces. Binding a port another socket already holds throws here.
             mRecPoint = new IPEndPoint(IPAddress.Any, mTargetPort);
             mServer = new UdpClient(mRecPoint);
             // Each device gets this query once, when the form loads.
-            mOutBuffer = Encoding.ASCII.GetBytes(Start);
+            mOutBuffer = Encoding.ASCII.GetBytes("?");
             mOutputList = new Dictionary<string, ListViewNF>();
             mEventCounters = new Dictionary<string, int>();
             mOutputToListView = true;
@@ -131,9 +130,8 @@ namespace Draberia.ProgramUpdater
         {
             try
             {
-                UdpDebugForm State = (UdpDebugForm)Result.AsyncState;
-                IPEndPoint endPoint = State.mRecPoint;
-                UdpClient server = State.mServer;
+                IPEndPoint endPoint = mRecPoint;
+                UdpClient server = mServer;
 
                 // After Close, EndReceive throws ObjectDisposedException, which is an
                 // InvalidOperationException. The catch below takes it, and no further receive
@@ -145,15 +143,15 @@ namespace Draberia.ProgramUpdater
                     // into '?'.
                     String recData = Encoding.ASCII.GetString(buf, 0, buf.Length);
 
-                    String[] splitChars = recData.Split('\n');
+                    String[] lines = recData.Split('\n');
 
-                    foreach (String s in splitChars)
+                    foreach (String s in lines)
                     {
                         // Also strips the '\r' of CRLF endings. Blank lines are dropped.
-                        String s1 = s.Trim(mWhiteSpaceDelimiters);
-                        if (s1.Length > 0) 
+                        String line = s.Trim(mWhiteSpaceDelimiters);
+                        if (line.Length > 0) 
                         {
-                            OutputText(s1, endPoint);
+                            OutputText(line, endPoint);
                         }
                     }
                     mServer.BeginReceive(new AsyncCallback(CallBack), this);
