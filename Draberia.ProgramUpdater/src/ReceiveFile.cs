@@ -144,7 +144,7 @@ namespace Draberia.ProgramUpdater
       if (e.Result == Result.ConnectFailed)
       {
         // The count is decremented before the test, so a RetryCount of 3 gives two retries before
-        // failing. Errors other than block timeouts never retry.
+        // failing. Errors other than ConnectFailed never retry.
         if (--base.RetryCount > 0)
         {
           retry = true;

@@ -60,7 +60,7 @@ namespace Draberia.ProgramUpdater
                 // block 3 at offset 1024 with a 512-byte payload. Seeking for every block lets a
                 // repeated block be read again.
                 fileStream.Seek((e.BlockNumber - 1) * this.MaxPayloadSize, SeekOrigin.Begin);
-                int bytesRequired = (int)e.GetData().Length;
+                int bytesRequired = e.GetData().Length;
                 int bytesRead = 0;
 
                 // Read may return fewer bytes than asked for, so this loops. It stops at end of
@@ -87,7 +87,7 @@ namespace Draberia.ProgramUpdater
             // Only timeouts are retried, and only while RetryCount is above zero. When RetryCount
             // reaches 2 the port switches to AltPort once and the retries reset. If the port is
             // already AltPort, no retry happens and Error is raised.
-            if (e.Result == (TFTPClient.Result.ConnectFailed) && (RetryCount > 0))
+            if (e.Result == TFTPClient.Result.ConnectFailed && (RetryCount > 0))
             {
                 if (RetryCount == 2)
                 {
