@@ -230,7 +230,7 @@ namespace Draberia.ProgramUpdater
             if (DialogResult.Yes == Response)
             {
                 TelnetDebugForm TelnetForm = new TelnetDebugForm();
-                TelnetForm.ConnectAddress = Form.IpAddess;
+                TelnetForm.ConnectAddress = Form.IpAddress;
                 TelnetForm.ConnectPort = Form.Port;
                 TelnetForm.Show();
             }

@@ -22,7 +22,7 @@ namespace Draberia.ProgramUpdater
         /// <summary>
         /// The address as typed, once OK has accepted it.
         /// </summary>
-        public string IpAddess
+        public string IpAddress
         {
             get { return mIpAddress; }
         }
