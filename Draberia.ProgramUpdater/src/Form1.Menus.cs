@@ -242,13 +242,13 @@ namespace Draberia.ProgramUpdater
         }
         private void showRouteInfoToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            UdpDebugForm telnetDebug = new UdpDebugForm();
+            UdpDebugForm udpDebug = new UdpDebugForm();
             // Port 49163 is fixed; the address is the application setting RouteInfoAddress, not
             // derived from the console's address.
-            telnetDebug.ConnectPort = 49163;
-            telnetDebug.AddressList = new List<string>();
-            telnetDebug.AddressList.Add(Properties.Settings.Default.RouteInfoAddress);
-            telnetDebug.Show();
+            udpDebug.ConnectPort = 49163;
+            udpDebug.AddressList = new List<string>();
+            udpDebug.AddressList.Add(Properties.Settings.Default.RouteInfoAddress);
+            udpDebug.Show();
         }
         private void debugDSPsToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -313,9 +313,9 @@ namespace Draberia.ProgramUpdater
         }
         private void debugSwitchesToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            UdpDebugForm telnetDebug = new UdpDebugForm();
-            telnetDebug.ConnectPort = 49163;
-            telnetDebug.AddressList = new List<string>();
+            UdpDebugForm udpDebug = new UdpDebugForm();
+            udpDebug.ConnectPort = 49163;
+            udpDebug.AddressList = new List<string>();
             foreach (ListViewItem item in deviceList.Items)
             {
                 DevicesSet.ApplicationRow row = item.Tag as DevicesSet.ApplicationRow;
@@ -327,16 +327,16 @@ namespace Draberia.ProgramUpdater
                     // both ".254" and ".224" is added twice.
                     if (row.ApplicationsRow.DeviceRow.Address.Contains(".254"))
                     {
-                        telnetDebug.AddressList.Add(row.ApplicationsRow.DeviceRow.Address);
+                        udpDebug.AddressList.Add(row.ApplicationsRow.DeviceRow.Address);
                     }
 
                     if (row.ApplicationsRow.DeviceRow.Address.Contains(".224"))
                     {
-                        telnetDebug.AddressList.Add(row.ApplicationsRow.DeviceRow.Address);
+                        udpDebug.AddressList.Add(row.ApplicationsRow.DeviceRow.Address);
                     }
                 }
             }
-            telnetDebug.Show();
+            udpDebug.Show();
         }
 
         private void RunGather(string BatchName, System.Collections.ArrayList FileNames)
@@ -506,7 +506,6 @@ namespace Draberia.ProgramUpdater
         private bool DifferentSubNet(IPAddress TestAddress)
         {
             bool SubNet = true;
-            byte[] BaseAddressArray = mConsoleInformation.IPAddress.GetAddressBytes();
             if (0 == (TestAddress.GetAddressBytes()[0] - mConsoleInformation.IPAddress.GetAddressBytes()[0]) &&
                 0 == (TestAddress.GetAddressBytes()[1] - mConsoleInformation.IPAddress.GetAddressBytes()[1]))
             {
@@ -600,14 +599,14 @@ namespace Draberia.ProgramUpdater
             return IsSwitch;
         }
         /// <summary>
-        /// The third octet must run from RouterFirst up to 8 inclusive, with host byte 0. Unlike
+        /// The third octet must run from RouterFirst up to SecExp inclusive, with host byte 0. Unlike
         /// IsTargetRouter, the first two octets are not compared.
         /// </summary>
         private bool IsRouterOrExpansionCard(IPAddress Router)
         {
             bool IsRouter = false;
             if ((int)Media.RouterFirst <= Router.GetAddressBytes()[2]
-                && 8 >= Router.GetAddressBytes()[2])
+                && (int)SwitchFabricDevices.SecExp >= Router.GetAddressBytes()[2])
             {
                 if (0 == Router.GetAddressBytes()[3])
                 {
@@ -620,13 +619,13 @@ namespace Draberia.ProgramUpdater
         /// This matches x.x.1.0 and x.x.2.0, the two addresses that the Cal SFd handlers and
         /// debugSBCs open.
         /// </summary>
-        private bool IsTargetSBC(IPAddress Switch)
+        private bool IsTargetSBC(IPAddress SBC)
         {
             bool IsSbc = false;
-            if (Switch.GetAddressBytes()[3] == 0)
+            if (SBC.GetAddressBytes()[3] == 0)
             {
-                if (Switch.GetAddressBytes()[2] == 1
-                    || Switch.GetAddressBytes()[2] == 2)
+                if (SBC.GetAddressBytes()[2] == (byte)SwitchFabricDevices.PriSBC
+                    || SBC.GetAddressBytes()[2] == (byte)SwitchFabricDevices.SecSBC)
                 {
                     IsSbc = true;
                 }

@@ -165,8 +165,8 @@ namespace Draberia.ProgramUpdater
 			// 8 with the expansion flags.
 			byte subnet = nums[2];
 
-			if ((mOldMAC_Router1 && subnet == 5) || (mOldMAC_Router2 && subnet == 6) ||
-				(mOldMAC_Expansion1 && subnet == 7) || (mOldMAC_Expansion2 && subnet == 8))
+			if ((mOldMAC_Router1 && subnet == (byte)SwitchFabricDevices.PriRouter) || (mOldMAC_Router2 && subnet == (byte)SwitchFabricDevices.SecRouter) ||
+				(mOldMAC_Expansion1 && subnet == (byte)SwitchFabricDevices.PriExp) || (mOldMAC_Expansion2 && subnet == (byte)SwitchFabricDevices.SecExp))
 
 			{
 				//we are Sending to this one on the new MAC so may need to use Old MAC log-in
