@@ -48,8 +48,8 @@ namespace Draberia.ProgramUpdater
 					sendFile.MaxPayloadSize = 512;
 				}
 
-				sendFile.Port = 69;
-				sendFile.AltPort = 6900;
+				sendFile.Port = Client.DefaultPort;
+				sendFile.AltPort = Client.AlternateDefaultPort;
 				sendFile.Address = downloadingInfo.Address;
 				sendFile.Tag = downloadingInfo;
 				sendFile.Message += this.OnSendMessage;
@@ -185,8 +185,8 @@ namespace Draberia.ProgramUpdater
 			bool success = false;
 
 			ReceiveFile receiveFile = new ReceiveFile();
-			receiveFile.Port = 69;
-			receiveFile.AltPort = 6900;
+			receiveFile.Port = Client.DefaultPort;
+			receiveFile.AltPort = Client.AlternateDefaultPort;
 			receiveFile.Address = downloadingInfo.Address;
 			receiveFile.Message += this.OnReceiveMessage;
 			receiveFile.Tag = downloadingInfo;

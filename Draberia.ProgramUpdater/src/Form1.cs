@@ -69,8 +69,8 @@ namespace Draberia.ProgramUpdater
 
 			ReceiveFile receivefile = new ReceiveFile(node);
 			receivefile.Address = address;
-			receivefile.Port = 69;
-			receivefile.AltPort = 6900;
+			receivefile.Port = Client.DefaultPort;
+			receivefile.AltPort = Client.AlternateDefaultPort;
 			receivefile.Complete += new EventHandler<ReceiveFileCompleteEventArgs>(OnReceiveFileComplete);
 			receivefile.Error += new EventHandler<ReceiveFileErrorEventArgs>(OnReceiveFileError);
 			receivefile.Message += new EventHandler<MessageEventArgs>(OnReceiveMessage);
@@ -137,8 +137,8 @@ namespace Draberia.ProgramUpdater
 			receivefile.Tag = sbcList;
 
 			receivefile.Address = address;
-			receivefile.Port = 69;
-			receivefile.AltPort = 6900;
+			receivefile.Port = Client.DefaultPort;
+			receivefile.AltPort = Client.AlternateDefaultPort;
 			receivefile.Complete += new EventHandler<ReceiveFileCompleteEventArgs>(OnReceiveFileFromSBCComplete);
 			receivefile.Error += new EventHandler<ReceiveFileErrorEventArgs>(OnReceiveFileFromSBCError);
 			receivefile.Message += new EventHandler<MessageEventArgs>(OnReceiveMessage);
