@@ -384,11 +384,11 @@ namespace Draberia.ProgramUpdater
 					{
 						count++;
 
-						int count1 = deviceRow.GetChildrenRows().Length;
+						int childrenCount = deviceRow.GetChildrenRows().Length;
 
 						// if there are any children re-read the arp file 
 						// from the previous file processing
-						if (count1 > 0)
+						if (childrenCount > 0)
 						{
 							if (fileName.Equals("base.xml"))
 							{
@@ -407,10 +407,10 @@ namespace Draberia.ProgramUpdater
 						}
 
 						parentNode.Tag = new DevicesSetDeviceRowPair(devices, deviceRow);
-						DevicesSet.HardwareRow[] rows1 = deviceRow.GetHardwareRows();
+						DevicesSet.HardwareRow[] hardwareRows = deviceRow.GetHardwareRows();
 						// Expects at least one Hardware row; with none this throws and the catch
 						// puts the message in the status column.
-						parentNode.Text = rows1[0].Version;
+						parentNode.Text = hardwareRows[0].Version;
 						parentNode.SubItems[1].Text = deviceRow.Type;
 						parentNode.SubItems[3].Text = deviceRow.Name;
 
@@ -438,16 +438,16 @@ namespace Draberia.ProgramUpdater
 							parentNode.SubItems[5].Text = deviceRow.Description;
 						}
 
-						byte[] number1 = IPAddress.Parse(parentNode.SubItems[2].Text).GetAddressBytes();
+						byte[] addressBytes = IPAddress.Parse(parentNode.SubItems[2].Text).GetAddressBytes();
 						
 						// The address one below the device in the last octet goes on the
 						// remove-when-failed list; this underflows for an address ending in .0.
-						number1[3]--;
+						addressBytes[3]--;
 
-						string val = new IPAddress(number1).ToString();
+						string addressBelow = new IPAddress(addressBytes).ToString();
 						if (mGeodeIgnoreList.Contains(parentNode.Text.ToUpper()))
 						{
-							mRemoveWhenFailedList.Add(val);
+							mRemoveWhenFailedList.Add(addressBelow);
 						}
 						parentNode.ImageIndex = imageList.Images.IndexOfKey(deviceRow.Type);
 						if (parentNode.ImageIndex == -1)
@@ -705,10 +705,10 @@ namespace Draberia.ProgramUpdater
 					break;
 				}
 
-				KeyValuePair<ListViewItem, ApplicationCollection> KeyValuePair = mDownloadDeviceList[i];
-				if (KeyValuePair.Value != null)
+				KeyValuePair<ListViewItem, ApplicationCollection> queuedDevice = mDownloadDeviceList[i];
+				if (queuedDevice.Value != null)
 				{
-					applicationRow = KeyValuePair.Value[0].Tag as DevicesSet.ApplicationRow;
+					applicationRow = queuedDevice.Value[0].Tag as DevicesSet.ApplicationRow;
 					if (!applicationRow.ApplicationsRow.DeviceRow.Name.Equals(mCurrentParallelDeviceName))
 					{
 						break;
@@ -716,7 +716,7 @@ namespace Draberia.ProgramUpdater
 
 					mDownloadDeviceListCurrIndex = i;
 
-					if (StartSingleDownloadItem(KeyValuePair.Value[0]))
+					if (StartSingleDownloadItem(queuedDevice.Value[0]))
 					{
 						mTotalParallelDownloads++;
 					}
@@ -852,8 +852,8 @@ namespace Draberia.ProgramUpdater
 			{
 				try
 				{
-					Scp o = Tag as Scp;
-					DownloadingInfo downloadingInfo = o.DownLoadInfo as DownloadingInfo;
+					Scp scp = Tag as Scp;
+					DownloadingInfo downloadingInfo = scp.DownLoadInfo as DownloadingInfo;
 
 					if (downloadingInfo != null)
 					{
@@ -892,7 +892,7 @@ namespace Draberia.ProgramUpdater
 
 							if (!visible)
 							{
-								deviceList.Invalidate(((ListViewItem)(progress.Tag)).Bounds);
+								deviceList.Invalidate(lvi.Bounds);
 							}
 							else
 							{
@@ -902,7 +902,7 @@ namespace Draberia.ProgramUpdater
 								{
 									progress.ProgressWidth = width;
 
-									deviceList.Invalidate(((ListViewItem)(progress.Tag)).Bounds);
+									deviceList.Invalidate(lvi.Bounds);
 								}
 							}
 						}
