@@ -111,10 +111,10 @@ namespace Draberia.ProgramUpdater
 								{
 									sshClient.Destination = sshClient.Destination.Replace("../", "/home/montana/");
 								}
-								Scp.ThreadEndDelegate burp = new Scp.ThreadEndDelegate(ThreadEnd);
+								Scp.ThreadEndDelegate threadEnd = new Scp.ThreadEndDelegate(ThreadEnd);
 								Thread thread = new Thread(new ParameterizedThreadStart(sshClient.TheadProc));
 								thread.Name = instruction.Source;
-								thread.Start(burp);
+								thread.Start(threadEnd);
 
 								bySSH = true;
 								success = true;
@@ -567,26 +567,26 @@ namespace Draberia.ProgramUpdater
 						DevicesSet.ApplicationsRow applicationsRow = null;
 						if (applicationsRows.Length == 0)
 						{
-							DevicesSet.ApplicationsDataTable adt = devicesSet.Applications;
-							applicationsRow = adt.NewApplicationsRow();
+							DevicesSet.ApplicationsDataTable applicationsDataTable = devicesSet.Applications;
+							applicationsRow = applicationsDataTable.NewApplicationsRow();
 							applicationsRow.Device_Id = deviceRow.Device_Id;
 							applicationsRow.DeviceRow = deviceRow;
-							adt.AddApplicationsRow(applicationsRow);
-							adt.AcceptChanges();
+							applicationsDataTable.AddApplicationsRow(applicationsRow);
+							applicationsDataTable.AcceptChanges();
 						}
 						else
 						{
 							applicationsRow = applicationsRows[0];
 						}
 
-						DevicesSet.ApplicationDataTable dt2 = devicesSet.Application;
-						DevicesSet.ApplicationRow applicationRow = dt2.NewApplicationRow();
+						DevicesSet.ApplicationDataTable applicationDataTable = devicesSet.Application;
+						DevicesSet.ApplicationRow applicationRow = applicationDataTable.NewApplicationRow();
 						applicationRow.Applications_Id = applicationsRow.Applications_Id;
 						applicationRow.Name = applicationForm.ApplicationSelection;
 						applicationRow.Version = "";
 						applicationRow.NewVersion = applicationForm.VersionSelection;
-						dt2.AddApplicationRow(applicationRow);
-						dt2.AcceptChanges();
+						applicationDataTable.AddApplicationRow(applicationRow);
+						applicationDataTable.AcceptChanges();
 
 						deviceRow.Table.WriteXml("t.xml");
 
@@ -825,8 +825,7 @@ namespace Draberia.ProgramUpdater
 
 		private static string GetSBCDevicesFileName(string address)
 		{
-			string fileName = string.Format("{0}\\SBCDevices{1}.xml", tempDir, address);			
-			return fileName;
+			return string.Format("{0}\\SBCDevices{1}.xml", tempDir, address);
 		}
 
 		private void UpdateDownloadCounts()
