@@ -78,7 +78,6 @@
                     if (lItem.Tag is DevicesSetDeviceRowPair)
                     {
                         DevicesSetDeviceRowPair lPair = lItem.Tag as DevicesSetDeviceRowPair;
-                        DevicesSet lDevicesSet = lPair.DevicesSet;
                         lDeviceRow = lPair.DeviceRow;
                         // Only the first hardware row is used. A device with no hardware rows
                         // throws here.
@@ -117,19 +116,17 @@
                                     lAllApplications.Remove(lApp.Name);
                                 }
 
-								// lCurrent holds the directory version and lNew holds the
-								// installed version. A positive CompareTo therefore means the
-								// directory build is newer.
-								ComparableVersion lCurrent = new ComparableVersion();
-                                ComparableVersion lNew = new ComparableVersion();
-                                lCurrent.Value = newVersion;
-                                lNew.Value = lApp.Version;
+								// A positive CompareTo means the directory build is newer.
+								ComparableVersion lDirectoryVersion = new ComparableVersion();
+                                ComparableVersion lInstalledVersion = new ComparableVersion();
+                                lDirectoryVersion.Value = newVersion;
+                                lInstalledVersion.Value = lApp.Version;
 
                                 // SelectNewerThanCurrent only marks upgrades. Equal or older
                                 // directory builds are never selected.
                                 if (AutoSelectMode.SelectNewerThanCurrent == SelectionMode)
                                 {
-                                    if (lCurrent.CompareTo(lNew) > 0)
+                                    if (lDirectoryVersion.CompareTo(lInstalledVersion) > 0)
                                     {
 
                                         lApp.NewVersion = newVersion;
@@ -297,7 +294,7 @@
             if ((lRow != null) && ((lRow.ReadOnly == false) || ((ModifierKeys & Keys.Shift) == Keys.Shift)))
             {
                 Rectangle lRec = deviceList.ClientRectangle;
-                // The button is a 30-pixel square at the right edge of the hovered row. Its
+                // The button is 30 pixels wide and as tall as the hovered row, at its right edge. Its
                 // position is converted from list coordinates to form coordinates, because the
                 // button is a child of the form and not of the list.
                 Rectangle lBounds = new Rectangle(lRec.Right - 30, e.Item.Bounds.Top, 30, e.Item.Bounds.Height);
@@ -523,8 +520,8 @@
                         // applications, the index runs past the end of the list.
                         foreach (DevicesSet.ApplicationRow app in lDevicesSet.Application)
                         {
-                            ListViewItem lViewIndex = deviceList.Items[++lIndex];
-                            item = lViewIndex.SubItems[4];
+                            ListViewItem lViewItem = deviceList.Items[++lIndex];
+                            item = lViewItem.SubItems[4];
                             app.NewVersion = "";
                             item.BackColor = SystemColors.Window;
                             item.Text = "Skip";
@@ -601,8 +598,7 @@
                         }
 
 
-                        Rectangle modRect = e.SubItem.Bounds;
-                        Rectangle progressBarRect = new Rectangle(modRect.X, e.SubItem.Bounds.Y, e.SubItem.Bounds.Width, e.SubItem.Bounds.Height);
+                        Rectangle progressBarRect = e.SubItem.Bounds;
                         // Leaves a 3-pixel margin on every side. That is why the progress maths
                         // below subtracts 6 from the cell width.
                         progressBarRect.Inflate(-3, -3);
@@ -1056,12 +1052,12 @@
 
                             if (lPreviousVisible == false)
                             {
-                                deviceList.Invalidate((lProgress.Tag as ListViewItem).Bounds);
+                                deviceList.Invalidate(lViewItem.Bounds);
                             }
                             else if ((lProgress.Value == lProgress.Maximum) || ((width - lProgress.ProgressWidth) >= (progressWidth + (spaceWidth * 2))))
                             {
                                 lProgress.ProgressWidth = width;
-                                deviceList.Invalidate((lProgress.Tag as ListViewItem).Bounds);
+                                deviceList.Invalidate(lViewItem.Bounds);
                             }
                         }
                     }
