@@ -38,10 +38,10 @@ namespace Draberia.ProgramUpdater
         private void rebootDSPCardsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             string[] BaseAddressArray = mConsoleInformation.IPAddressString.Split('.');
-            IPAddress myIP = IPAddress.Parse(String.Format("{0}.{1}.{2}.254", BaseAddressArray[0], BaseAddressArray[1],
+            IPAddress SwitchAddress = IPAddress.Parse(String.Format("{0}.{1}.{2}.254", BaseAddressArray[0], BaseAddressArray[1],
                 BaseAddressArray[2]));
-            Draberia.Diagnostics.DspCardReset ServerSet = new Draberia.Diagnostics.DspCardReset();
-            ServerSet.SendMessage(myIP);
+            Draberia.Diagnostics.DspCardReset CardReset = new Draberia.Diagnostics.DspCardReset();
+            CardReset.SendMessage(SwitchAddress);
         }
         private void editDefaultGatewayToolStripMenuItem_Click(object sender, EventArgs e)
         {
